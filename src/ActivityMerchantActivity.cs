@@ -1,0 +1,27 @@
+using System;
+using System.Xml.Serialization;
+using SyradexUtilities;
+
+namespace com.lordevan.Rows
+{
+    [Serializable()]
+    [XmlType(AnonymousType = true)]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "2.0.50727.42")]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    public class ActivityMerchantActivity
+    {
+        private string placeHolderField;
+
+        public string PlaceHolder
+        {
+            get
+            {
+                return this.placeHolderField;
+            }
+            set
+            {
+                this.placeHolderField = value;
+            }
+        }
+    }
+}

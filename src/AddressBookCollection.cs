@@ -1,0 +1,9 @@
+namespace com.lordevan.Rows
+{
+	public class AddressBookCollection : GenericCollection<AddressEntry>
+	{
+		public AddressBookCollection()
+		{
+		}
+	}
+}

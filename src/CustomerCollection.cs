@@ -1,0 +1,32 @@
+using System;
+
+namespace com.lordevan.Rows
+{
+	public class CustomerCollection : GenericCollection<Customer>
+	{
+		public bool Contains( string item )
+		{
+            foreach (Customer i in List)
+            {
+                if (i.CustomerId == item)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        public Customer this[string customerId]
+        {
+            get
+            {
+                foreach (Customer customer in List)
+                {
+                    if (customer.CustomerId == customerId)
+                        return customer;
+                }
+                throw new IndexOutOfRangeException();
+            }
+        }
+	}
+}

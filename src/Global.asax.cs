@@ -1,0 +1,65 @@
+using System;
+using System.ComponentModel;
+using System.Web;
+using System.Web.SessionState;
+using Newtonsoft.Json;
+
+namespace com.lordevan.Rows {
+	/// <summary>
+	/// Summary description for Global.
+	/// </summary>
+	public class Global : System.Web.HttpApplication {
+		/// <summary>
+		/// Required designer variable.
+		/// </summary>
+		private System.ComponentModel.IContainer components = null;
+
+		/// <summary>
+		/// ASP.NET may create several HttpApplication instances, so this constructor can run more
+		/// than once per application.
+		/// </summary>
+		public Global() {
+			InitializeComponent();
+		}
+
+		/// <summary>
+		/// Runs once per application domain. All the lifecycle handlers here are currently empty.
+		/// </summary>
+		protected void Application_Start(Object sender, EventArgs e) {
+
+		}
+
+		protected void Session_Start(Object sender, EventArgs e) {
+		}
+
+		protected void Application_BeginRequest(Object sender, EventArgs e) {
+		}
+
+		protected void Application_EndRequest(Object sender, EventArgs e) {
+		}
+
+		protected void Application_AuthenticateRequest(Object sender, EventArgs e) {
+
+		}
+
+		protected void Application_Error(Object sender, EventArgs e) {
+
+		}
+
+		protected void Session_End(Object sender, EventArgs e) {
+
+		}
+
+		protected void Application_End(Object sender, EventArgs e) {
+
+		}
+
+		/// <summary>
+		/// Required method for Designer support - do not modify
+		/// the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent() {
+			this.components = new System.ComponentModel.Container();
+		}
+	}
+}

@@ -1,0 +1,6 @@
+namespace com.lordevan.Rows {
+	public class ParcelCollection : GenericCollection<Parcel> {
+		public ParcelCollection() {
+		}
+	}
+}

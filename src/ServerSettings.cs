@@ -1,0 +1,43 @@
+using System;
+using ADODB;
+
+namespace com.lordevan.Rows
+{
+    public class ServerSettings
+    {
+        #region Fields (1) 
+
+        private int _ServerOffset;
+
+        #endregion Fields 
+
+        #region Properties (1) 
+
+        public int serverOffset 
+        {
+            get
+            {
+                return _ServerOffset;
+            }
+            set
+            {
+                _ServerOffset = value;
+            }
+          }
+
+        #endregion Properties 
+
+        #region Constructors (1) 
+
+        public ServerSettings()
+        {
+            DataAccess ds = new DataAccess();
+            System.Data.DataTable rstRecordset = ds.FetchGenericDataTableSP("spGetTimezoneOffsetByPostalCode", "@PostalCode=NULL, @PostDate='" + DateTime.Now.ToString() + "'");
+
+            serverOffset = Convert.ToInt16(rstRecordset.Rows[0]["ServerGMTOffset"]); 
+        }
+
+
+        #endregion Constructors 
+    }
+}
