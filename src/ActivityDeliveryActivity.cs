@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using System.Xml.Serialization;
-using SyradexUtilities;
 
 namespace com.lordevan.Rows
 {
@@ -226,7 +225,7 @@ namespace com.lordevan.Rows
 
             if (ns_ContextAddress != null)
             {
-                delvActivity.contextAddressField = (nameAddress)Enum.Parse(typeof(nameAddress), ns_ContextAddress.InnerText);
+                delvActivity.contextAddressField = new nameAddress().Deserialize(ns_ContextAddress.OuterXml, namespaceManager, ensUtil);
             }
 
             if (ns_DeliveryCode != null)

@@ -266,7 +266,7 @@ namespace com.lordevan.Rows
                     {
                         entry.Latitude = (double)caltevexParty.NameAddress.GPSCoordinates.Latitude;
                         entry.Longitude = (double)caltevexParty.NameAddress.GPSCoordinates.Longitude;
-                        entry.Validated = AddressEntry.AddressValidated.GeoCoded;
+                        entry.Validated = (int)AddressValidationCode.Plus4;
                     }
                 }
 
@@ -590,6 +590,7 @@ namespace com.lordevan.Rows
                     sendReplyParameters.Append(", @Code='ACCEPTED'");
                     sendReplyParameters.Append(", @RequestNumber='" + _EscapeSqlString(requestNumber) + "'");
                     sendReplyParameters.Append(", @RequestDate='" + requestDate.ToString() + "'");
+                    da.SendReplyToCaltevex(sendReplyParameters.ToString());
                     results.Append(Environment.NewLine + "Transaction Successful: CaltevexTrackingNumber=" + activity.DeliveryActivity.CaltevexTrackingNumber);
                     results.Append(", SYRADEX OrderID=" + ((object)rsOrder.Fields["OrderID"].Value)?.ToString());
                 }

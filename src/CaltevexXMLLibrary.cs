@@ -6,7 +6,6 @@ namespace com.lordevan.Rows {
     using System.Net;
     using System.IO;
     using com.lordevan;
-    using com.lordevan.cs;
 
 /// <remarks/>
 [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "2.0.50727.42")]

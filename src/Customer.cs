@@ -121,6 +121,7 @@ namespace com.lordevan.Rows {
             if (!string.IsNullOrEmpty(customer["RateChart"].ToString())) _RateChart = Convert.ToInt64(customer["RateChart"].ToString());
             if (!string.IsNullOrEmpty(customer["ItemRateChart"].ToString())) _ItemRateChart = Convert.ToInt64(customer["ItemRateChart"].ToString());
             if (!string.IsNullOrEmpty(customer["SurchargeRateChartList"].ToString())) _SurchargeRateChart = Array.ConvertAll(customer["SurchargeRateChartList"].ToString().Split(','), s => long.Parse(s));
+            _AssignDefaultsToEmptyRateCharts();
         }
         
         private void FillAddressBook() {

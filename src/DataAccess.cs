@@ -190,6 +190,11 @@ namespace com.lordevan.Rows
       return (value == null) ? null : value.Replace("'", "''");
     }
 
+    public Recordset DEPRECATED_FetchGenericRecordset(string tableName, string fieldList, string constraints)
+    {
+      return DEPRECATED_FetchGenericRecordset(tableName, fieldList, constraints, LockTypeEnum.adLockReadOnly, 0, null);
+    }
+
     public Recordset DEPRECATED_FetchGenericRecordset(string tableName, string fieldList, string constraints, LockTypeEnum lockType, int maxRecords, object options)
     {
       try
@@ -225,13 +230,30 @@ namespace com.lordevan.Rows
 
           ds.Clear();
 
-          adpt.Fill(ds, rst, "cxtTable");
+          if (Marshal.IsComObject(rst))
+          {
+            adpt.Fill(ds, rst, "cxtTable");
+          }
+          else
+          {
+            ds.Tables.Add(_CopyRecordsetToTable(rst, new DataTable("cxtTable")));
+          }
         }
       }
       catch
       { }
 
       return ds;
+    }
+
+    public DataTable FetchGenericDataTableSP(string storedProcedure, string parameters)
+    {
+      return FetchGenericDataTableSP(storedProcedure, parameters, (int)LockTypeEnum.adLockReadOnly);
+    }
+
+    public DataTable FetchGenericDataTableSP(string storedProcedure, string parameters, int lockType)
+    {
+      return FetchGenericDataTableSP(storedProcedure, parameters, lockType, null);
     }
 
     public DataTable FetchGenericDataTableSP(string storedProcedure, string parameters, int lockType, object options)
@@ -241,6 +263,16 @@ namespace com.lordevan.Rows
       rst = DEPRECATED_FetchGenericRecordsetSP(storedProcedure, parameters, lockType, options);
 
       return (RecordSetToDataTable(rst));
+    }
+
+    public Recordset DEPRECATED_FetchGenericRecordsetSP(string storedProcedure, string parameters)
+    {
+      return DEPRECATED_FetchGenericRecordsetSP(storedProcedure, parameters, LockTypeEnum.adLockReadOnly);
+    }
+
+    public Recordset DEPRECATED_FetchGenericRecordsetSP(string storedProcedure, string parameters, LockTypeEnum lockType)
+    {
+      return DEPRECATED_FetchGenericRecordsetSP(storedProcedure, parameters, lockType, null);
     }
 
     public Recordset DEPRECATED_FetchGenericRecordsetSP(string storedProcedure, string parameters, int lockType, object options)
@@ -621,6 +653,12 @@ namespace com.lordevan.Rows
 
       try
       {
+        // A class that is not a COM class (the stand-in middle tier) is created directly
+        if (!typeof(T).IsCOMObject)
+        {
+          return Activator.CreateInstance<T>();
+        }
+
         // GetType with server name specified
         var t = Type.GetTypeFromProgID(className, server, false);
 
@@ -952,7 +990,14 @@ namespace com.lordevan.Rows
 
         dta = new System.Data.OleDb.OleDbDataAdapter();
 
-        dta.Fill(result, rs);
+        if (Marshal.IsComObject(rs))
+        {
+          dta.Fill(result, rs);
+        }
+        else
+        {
+          _CopyRecordsetToTable(rs, result);
+        }
 
         result.Locale = System.Globalization.CultureInfo.InvariantCulture;
       }
@@ -969,6 +1014,31 @@ namespace com.lordevan.Rows
       }
 
       return (result);
+    }
+
+    /// <summary>
+    /// Copies a recordset that is not a COM object into the table through its own ADO members, as
+    /// OleDbDataAdapter.Fill does: a column per field, and the rows from the current one to EOF.
+    /// </summary>
+    private static DataTable _CopyRecordsetToTable(Recordset rs, DataTable table)
+    {
+      for (int i = 0; i < rs.Fields.Count; i++)
+      {
+        table.Columns.Add(rs.Fields[i].Name, typeof(object));
+      }
+
+      for (; !rs.EOF; rs.MoveNext())
+      {
+        object[] values = new object[rs.Fields.Count];
+        for (int i = 0; i < values.Length; i++)
+        {
+          values[i] = rs.Fields[i].Value;
+        }
+        table.Rows.Add(values);
+      }
+
+      table.AcceptChanges();
+      return table;
     }
 
     public Recordset FetchAllInternetUsers()
@@ -1073,7 +1143,7 @@ namespace com.lordevan.Rows
       if (FieldExists(rst, reqFields))
       {
         results.ItemRateChart = System.Convert.ToInt32(rst.Fields["ItemChartID"].Value);
-        results.RateChart = System.Convert.ToInt32(rst.Fields["RateChartID"].Value);
+        results.RateChart = System.Convert.ToInt32(rst.Fields["BaseChartID"].Value);
         results.SurchargeRateChart = System.Convert.ToInt32(rst.Fields["SurchargeChartID"].Value);
 
         if (rst != null)
@@ -1803,7 +1873,7 @@ namespace com.lordevan.Rows
         destination.State = IsDbNull(rsOrder.Fields["DestState"].Value, "");
         destination.Zip = IsDbNull(rsOrder.Fields["DestZip"].Value, "");
         destination.Plus4 = IsDbNull(rsOrder.Fields["DestPlus4"].Value, "");
-        destination.OriginComments = IsDbNull(rsOrder.Fields["DestComments"].Value, "");
+        destination.DestinationComments = IsDbNull(rsOrder.Fields["DestComments"].Value, "");
         destination.PhoneNumber = IsDbNull(rsOrder.Fields["DestPhone"].Value, "");
 
         return new Order()
@@ -1927,6 +1997,11 @@ namespace com.lordevan.Rows
       {
         FreeComObject(_CxtNonTransaction);
       }
+    }
+
+    public object ResolveAddressWithObject(string company, string address, string suite, string city, string state, string postalCode, string postalCodeExtension)
+    {
+      return ResolveAddressWithObject(company, address, suite, city, state, postalCode, postalCodeExtension, null);
     }
 
     public object ResolveAddressWithObject(string company, string address, string suite, string city, string state, string postalCode, string postalCodeExtension, object options)

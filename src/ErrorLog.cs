@@ -3,7 +3,6 @@ using System.Text;
 using System.Diagnostics;
 using System.Reflection;
 using ADODB;
-using com.lordevan.utilities;
 using log4net;
 
 namespace com.lordevan.Rows {

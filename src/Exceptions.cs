@@ -42,6 +42,22 @@ namespace com.lordevan.Rows
     }
 
     /// <summary>
+    /// A failure of the middle tier (cxtbll) or of what it returned.
+    /// </summary>
+    [Serializable]
+    public class CxtException : Exception {
+        public CxtException(string message, Exception exception) : base( message, exception ) {
+        }
+
+        public CxtException(string message) : base( message ) {
+        }
+
+        public CxtException() 
+            : base() {
+        }
+    }
+
+    /// <summary>
     /// Summary description for DatabaseFormatException.
     /// </summary>
     [Serializable]

@@ -1,6 +1,5 @@
 using System;
 using ADODB;
-using com.lordevan.Utilities;
 
 namespace com.lordevan.Rows
 {

@@ -1088,7 +1088,7 @@ namespace com.lordevan.Rows
             distanceCharge = _GetDistanceCharge(orderTypeId, this.Distance);
 
             var calcItems = _CalculateSurcharges(orderTypeId, baseRate, weightCharge, piecesCharge, distanceCharge);
-            foreach (var i in calcItems)
+            foreach (OrderItem i in calcItems)
             {
                 if (i.ItemID != ((int)CalculationItemType.BaseRate).ToString() &&
                     i.ItemID != ((int)CalculationItemType.WeightCharge).ToString() &&
@@ -1445,6 +1445,7 @@ namespace com.lordevan.Rows
                     // replaces it.
                     double tempCost = 9.99999999e+008;
                     Int64 bestOrderType = 0;
+                    string bestOrderTypeName = "";
                     bool sizeCheck = true;
 
                     // The deadline allows OrderOffsetMinutes past the requested DueTimeTo. For
@@ -1509,6 +1510,7 @@ namespace com.lordevan.Rows
                                         {
                                             tempCost = tempCostX;
                                             bestOrderType = OrderTypeId;
+                                            bestOrderTypeName = OrderTypeName;
                                             dPossibleReadyTimeTo = tempReadyTimeTo;
                                             dPossibleDueTimeTo = tempDueTimeTo;
                                         }
@@ -1545,6 +1547,7 @@ namespace com.lordevan.Rows
                         }
 
                         OrderTypeId = bestOrderType;
+                        OrderTypeName = bestOrderTypeName;
                         ReadyTimeTo = dPossibleReadyTimeTo;
                         DueTimeTo = dPossibleDueTimeTo;
                         _SaveOrder();

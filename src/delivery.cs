@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using System.Xml.Serialization;
-using SyradexUtilities;
 
 namespace com.lordevan.Rows
 {
@@ -240,7 +239,7 @@ namespace com.lordevan.Rows
             }
         }
 
-        public Delivery Deserialize(string xml, XmlNamespaceManager namespaceManager, SyradexUtilities.CaltevexUtilities ensUtil)
+        public Delivery Deserialize(string xml, XmlNamespaceManager namespaceManager, CaltevexUtilities ensUtil)
         {
             XmlDocument xdoc = null;
             string RELATED_PATH = "/";
@@ -644,7 +643,7 @@ namespace com.lordevan.Rows
             }
         }
 
-        public DeliveryLeg Deserialize(string xml, XmlNamespaceManager namespaceManager, SyradexUtilities.CaltevexUtilities ensUtil)
+        public DeliveryLeg Deserialize(string xml, XmlNamespaceManager namespaceManager, CaltevexUtilities ensUtil)
         {
             XmlDocument xdoc = null;
             string RELATED_PATH = "/";
@@ -918,7 +917,7 @@ namespace com.lordevan.Rows
             }
         }
 
-        public Package Deserialize(string xml, XmlNamespaceManager namespaceManager, SyradexUtilities.CaltevexUtilities ensUtil)
+        public Package Deserialize(string xml, XmlNamespaceManager namespaceManager, CaltevexUtilities ensUtil)
         {
             XmlDocument xdoc = null;
             string RELATED_PATH = "/";
