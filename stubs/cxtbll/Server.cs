@@ -194,15 +194,13 @@ namespace cxtbll
       return Store.Rs(t, new[] { r });
     }
 
-    /// <summary>The user's own customer first, then the customers linked to the user.</summary>
+    /// <summary>The other customers linked to the user (the caller adds the user's own customer itself).</summary>
     private static Recordset UserCustomers(List<Arg> a)
     {
       string user = Val(a, "UserID");
       DataTable cust = Store.T("tblCustomers");
-      var ids = new List<object>();
       DataRow u = Store.One(Store.T("tblInetUsers"), "UserID", user);
-      if (u != null && !(u["CustID"] is DBNull)) ids.Add(u["CustID"]);
-      ids.AddRange(Store.Where(Store.T("tblInetUserCustomers"), "UserID", user).Select(r => r["CustID"]).Where(id => !ids.Contains(id)));
+      var ids = Store.Where(Store.T("tblInetUserCustomers"), "UserID", user).Select(r => r["CustID"]).Where(id => u == null || !Equals(id, u["CustID"]));
       return Store.Rs(cust, ids.Select(id => Store.One(cust, "CustID", id)).Where(r => r != null));
     }
 
@@ -314,7 +312,7 @@ namespace cxtbll
     }
 
     /// <summary>Ready-to = the first serviceable ready time + PickupWithin; due-to = the later of that and due-from
-    /// + DeliverWithin, + AddDeliveryTime minutes for every AddDeliveryPer miles beyond AddDeliveryMiles.</summary>
+    /// + DeliverWithin, + AddDeliveryTime seconds for every AddDeliveryPer miles beyond AddDeliveryMiles.</summary>
     public static object FetchTimeWindows(int type, int distance, int offset, DateTime readyFrom, DateTime dueFrom, ref string error)
     {
       lock (Store.Lock)
@@ -338,7 +336,7 @@ namespace cxtbll
         DateTime readyTo = start.Value + ((DateTime)o["PickupWithin"]).TimeOfDay;
         DateTime dueTo = (dueFrom > start.Value ? dueFrom : start.Value) + ((DateTime)o["DeliverWithin"]).TimeOfDay;
         int per = Convert.ToInt32(o["AddDeliveryPer"]), over = distance - Convert.ToInt32(o["AddDeliveryMiles"]);
-        if (per > 0 && over > 0) dueTo = dueTo.AddMinutes(Math.Ceiling(over / (double)per) * Convert.ToInt32(o["AddDeliveryTime"]));
+        if (per > 0 && over > 0) dueTo = dueTo.AddSeconds(Math.Ceiling(over / (double)per) * Convert.ToInt32(o["AddDeliveryTime"]));
         error = "";
         return new object[] { readyTo, dueTo };
       }
