@@ -3,7 +3,7 @@
 set -uo pipefail
 cd "$(dirname "$0")/.."
 dotnet build tests/Rows.Tests.csproj -nologo -v q || exit 1
-runner=$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48 | head -n 1)
+runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48"
 export MONO_IOMAP=all
 mono "$runner/xunit.console.exe" tests/bin/Debug/Rows.Tests.dll -parallel none -noshadow -xml tests/bin/results.xml
 status=$?
