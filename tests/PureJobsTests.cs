@@ -89,7 +89,10 @@ namespace com.lordevan.Rows.Tests
     public void ScryptHashMatchesOnlyItsPassword()
     {
       string hash = Crypto.ScryptHash("s3cret");
+      string again = Crypto.ScryptHash("s3cret");
+      Assert.NotEqual(hash, again);
       Assert.True(Crypto.CompareToScryptHash("s3cret", hash));
+      Assert.True(Crypto.CompareToScryptHash("s3cret", again));
       Assert.False(Crypto.CompareToScryptHash("S3cret", hash));
     }
 
