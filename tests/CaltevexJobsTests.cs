@@ -25,20 +25,14 @@ namespace com.lordevan.Rows.Tests
       return new CaltevexUtilities().ProcessCaltevexTransactions(new CaltevexTransaction().Deserialize(xml));
     }
 
-    private static DataRow[] Rows(string table, string where)
-    {
-      var da = new DataAccess();
-      return da.RecordSetToDataTable(da.DEPRECATED_FetchGenericRecordset(table, "*", where)).Rows.Cast<DataRow>().ToArray();
-    }
-
     private static DataRow[] Replies(string tracking)
     {
-      return Rows("tblCaltevexReplyQueue", "TrackingNumber='" + tracking + "'");
+      return TestData.Rows("tblCaltevexReplyQueue", "TrackingNumber='" + tracking + "'");
     }
 
     private static DataRow StoredOrder(string tracking)
     {
-      return Assert.Single(Rows("tblOrders", "Reference1='" + tracking + "'"));
+      return Assert.Single(TestData.Rows("tblOrders", "Reference1='" + tracking + "'"));
     }
 
     [Fact]
@@ -129,7 +123,7 @@ namespace com.lordevan.Rows.Tests
 
       Assert.Contains("Transaction Failed: CaltevexTrackingNumber=" + tracking, result);
       Assert.Contains("Error=" + error, result);
-      Assert.Empty(Rows("tblOrders", "Reference1='" + tracking + "'"));
+      Assert.Empty(TestData.Rows("tblOrders", "Reference1='" + tracking + "'"));
       DataRow reply = Assert.Single(Replies(tracking));
       Assert.Equal("REJECTED", reply["Code"]);
       Assert.Equal(0m, Convert.ToDecimal(reply["orderId"]));
@@ -147,7 +141,7 @@ namespace com.lordevan.Rows.Tests
 
       Assert.Contains("Transaction Failed: CaltevexTrackingNumber=" + tracking, result);
       Assert.Contains("CaltevexTrackingNumber " + tracking + " does not exist.", result);
-      Assert.Empty(Rows("tblOrders", "Reference1='" + tracking + "'"));
+      Assert.Empty(TestData.Rows("tblOrders", "Reference1='" + tracking + "'"));
       DataRow reply = Assert.Single(Replies(tracking));
       Assert.Equal("REJECTED", reply["Code"]);
       Assert.Equal(requestNumber, reply["RequestNumber"]);

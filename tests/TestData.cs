@@ -1,5 +1,7 @@
 using System;
+using System.Data;
 using System.IO;
+using System.Linq;
 
 namespace com.lordevan.Rows.Tests
 {
@@ -26,6 +28,13 @@ namespace com.lordevan.Rows.Tests
         day = day.AddDays(1);
       }
       return day.AddHours(hour);
+    }
+
+    // The rows of a store table that meet the constraint, read through DataAccess.
+    public static DataRow[] Rows(string table, string where)
+    {
+      var da = new DataAccess();
+      return da.RecordSetToDataTable(da.DEPRECATED_FetchGenericRecordset(table, "*", where)).Rows.Cast<DataRow>().ToArray();
     }
 
     public static AddressEntry Address(string name, string zip, string state = "IL")

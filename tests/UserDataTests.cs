@@ -20,18 +20,6 @@ namespace com.lordevan.Rows.Tests
     private const string AlicePassword = "pass-alpha";
     private const string Gateway = "caltevex_user";
 
-    private static UserProfile SignIn(string user, string password)
-    {
-      new Authentication().RequestServerToken(user);
-      return new UserProfile(user, password);
-    }
-
-    private static DataRow[] Rows(string table, string where)
-    {
-      var da = new DataAccess();
-      return da.RecordSetToDataTable(da.DEPRECATED_FetchGenericRecordset(table, "*", where)).Rows.Cast<DataRow>().ToArray();
-    }
-
     private static string Unique(string prefix)
     {
       return prefix + Guid.NewGuid().ToString("N").Substring(0, 10);
@@ -56,7 +44,7 @@ namespace com.lordevan.Rows.Tests
     [Fact]
     public void SignInLoadsTheUserAndTheUsersCustomers()
     {
-      UserProfile user = SignIn(Alice, AlicePassword);
+      UserProfile user = TestData.SignIn(Alice, AlicePassword);
 
       Assert.Equal(Alice, user.UserName);
       Assert.Equal("Alice Dispatch", user.FriendlyName);
@@ -74,13 +62,13 @@ namespace com.lordevan.Rows.Tests
     [Fact]
     public void SelectedCustomerIsKeptInTheSessionAndMustBeOneOfTheUsers()
     {
-      UserProfile user = SignIn(Alice, AlicePassword);
+      UserProfile user = TestData.SignIn(Alice, AlicePassword);
 
       user.SelectedCustomer = "1002";
 
       UserProfile again = new UserProfile(Alice, AlicePassword);
       Assert.Equal("1002", again.SelectedCustomer);
-      DataRow session = Assert.Single(Rows("tblInetSessions", "UserID='" + Alice + "'"));
+      DataRow session = Assert.Single(TestData.Rows("tblInetSessions", "UserID='" + Alice + "'"));
       Assert.Equal("Acme Books", session["CustName"]);
       Assert.Throws<UnvalidatedInputException>(() => again.SelectedCustomer = "1003");
       again.SelectedCustomer = "1001";
@@ -98,9 +86,9 @@ namespace com.lordevan.Rows.Tests
       var requester = new Authentication();
       string serverToken = xTracking ? requester.RequestServerTokenXTracking(userId) : requester.RequestServerToken(userId);
 
-      DataRow stored = Assert.Single(Rows("tblInetUsers", "UserID='" + userId + "'"));
+      DataRow stored = Assert.Single(TestData.Rows("tblInetUsers", "UserID='" + userId + "'"));
       string expected = xTracking ? (string)stored["Password"] : (string)stored["HashedPassword"];
-      DataRow session = Assert.Single(Rows("tblInetSessions", "UserID='" + userId + "'"));
+      DataRow session = Assert.Single(TestData.Rows("tblInetSessions", "UserID='" + userId + "'"));
       Assert.Equal(expected, session["AuthenticationToken"]);
       Assert.Equal(xTracking ? serverToken : expected, session["ServerToken"]);
       Assert.Equal(Convert.ToInt32(stored["CustID"]), Convert.ToInt32(session["CustID"]));
@@ -118,10 +106,10 @@ namespace com.lordevan.Rows.Tests
 
       Assert.True(new DataAccess().AddInetUser(userId, "Test Clerk", userId + "@example.com", "217-555-0111", 1002, Encrypt("clerk-pw-1")));
 
-      DataRow stored = Assert.Single(Rows("tblInetUsers", "UserID='" + userId + "'"));
+      DataRow stored = Assert.Single(TestData.Rows("tblInetUsers", "UserID='" + userId + "'"));
       Assert.Equal("clerk-pw-1", stored["Password"]);
       Assert.True(Crypto.CompareToScryptHash("clerk-pw-1", (string)stored["HashedPassword"]));
-      UserProfile user = SignIn(userId, "clerk-pw-1");
+      UserProfile user = TestData.SignIn(userId, "clerk-pw-1");
       Assert.Equal("Test Clerk", user.FriendlyName);
       Assert.Equal(userId + "@example.com", user.EmailAddress);
       Assert.Equal("1002", user.SelectedCustomer);
@@ -133,23 +121,23 @@ namespace com.lordevan.Rows.Tests
     public void ChangePasswordStoresTheNewPasswordAndUpdatesTheSession()
     {
       var da = new DataAccess();
-      UserProfile user = SignIn(Gateway, "secret");
+      UserProfile user = TestData.SignIn(Gateway, "secret");
       Assert.Throws<InvalidPermissionException>(() => da.ChangePassword(user, Encrypt("wrong"), Encrypt("secret-2")));
 
       string token = da.ChangePassword(user, Encrypt("secret"), Encrypt("secret-2"));
       try
       {
         Assert.Equal(Crypto.Sha1Hash(Crypto.Sha1Hash("secret") + Crypto.Sha1Hash("secret-2")), token);
-        DataRow stored = Assert.Single(Rows("tblInetUsers", "UserID='" + Gateway + "'"));
+        DataRow stored = Assert.Single(TestData.Rows("tblInetUsers", "UserID='" + Gateway + "'"));
         Assert.Equal("secret-2", stored["Password"]);
         Assert.Equal(Crypto.Sha1Hash("secret-2"), stored["HashedPassword"]);
-        Assert.Equal(token, Assert.Single(Rows("tblInetSessions", "UserID='" + Gateway + "'"))["AuthenticationToken"]);
-        Assert.Equal(Gateway, SignIn(Gateway, "secret-2").UserName);
+        Assert.Equal(token, Assert.Single(TestData.Rows("tblInetSessions", "UserID='" + Gateway + "'"))["AuthenticationToken"]);
+        Assert.Equal(Gateway, TestData.SignIn(Gateway, "secret-2").UserName);
       }
       finally
       {
-        da.ChangePassword(SignIn(Gateway, "secret-2"), Encrypt("secret-2"), Encrypt("secret"));
-        SignIn(Gateway, "secret");
+        da.ChangePassword(TestData.SignIn(Gateway, "secret-2"), Encrypt("secret-2"), Encrypt("secret"));
+        TestData.SignIn(Gateway, "secret");
       }
     }
 
@@ -183,7 +171,7 @@ namespace com.lordevan.Rows.Tests
     [Fact]
     public void SaveAddressAddsItToTheUsersAddressBookOnce()
     {
-      UserProfile user = SignIn(Alice, AlicePassword);
+      UserProfile user = TestData.SignIn(Alice, AlicePassword);
       string name = Unique("Depot ");
       Func<AddressEntry> entry = () => new AddressEntry { Name = name, Address = "1 Depot Rd", City = "Springfield", State = "IL", Zip = "62702", PhoneNumber = "217-555-0150", DestinationComments = "Dock 2" };
 
@@ -191,7 +179,7 @@ namespace com.lordevan.Rows.Tests
 
       Assert.StartsWith("U", saved.AddressId);
       Assert.Equal(saved.AddressId, entry().SaveAddress(user, true).AddressId);
-      AddressEntry found = Assert.Single(SignIn(Alice, AlicePassword).AddressBook.Cast<AddressEntry>(), a => a.Name == name);
+      AddressEntry found = Assert.Single(TestData.SignIn(Alice, AlicePassword).AddressBook.Cast<AddressEntry>(), a => a.Name == name);
       Assert.Equal(saved.AddressId, found.AddressId);
       Assert.Equal("1 Depot Rd", found.Address.Trim());
       Assert.Equal("62702", found.Zip);
@@ -202,7 +190,7 @@ namespace com.lordevan.Rows.Tests
     [Fact]
     public void AddressBooksOfTheUserAndOfTheCustomer()
     {
-      UserProfile user = SignIn(Alice, AlicePassword);
+      UserProfile user = TestData.SignIn(Alice, AlicePassword);
 
       AddressEntry office = user.AddressBook.Cast<AddressEntry>().Single(a => a.AddressId == "U1");
       Assert.Equal(new[] { "Main Office", "100 Main St", "Suite 200", "62701", "Front desk", "AP0001" }, new[] { office.Name, office.Address, office.Suite, office.Zip, office.OriginComments, office.Barcode });
@@ -242,12 +230,12 @@ namespace com.lordevan.Rows.Tests
 
       string error = Unique("3 rows failed ");
       da.SaveErrorAudit(error, 1002, new DateTime(2025, 3, 4, 10, 15, 30), 3, 1, "CALTEVEXIMPORT", "10.0.0.5");
-      DataRow audit = Assert.Single(Rows("tblXImportAudit", "ErrorText='" + error + "'"));
+      DataRow audit = Assert.Single(TestData.Rows("tblXImportAudit", "ErrorText='" + error + "'"));
       Assert.Equal(new object[] { 1002, "CALTEVEXIM", 3, 1, "10.0.0.5" }, new[] { audit["CustID"], audit["Type"], audit["TotalSuccessful"], audit["TotalFailed"], audit["IPAddress"] });
 
       string mail = Unique("status.") + "@example.com";
       da.EmailStatus(5000001, mail, (ConfirmationType)0);
-      DataRow sent = Assert.Single(Rows("tblMailLog", "EmailAddress='" + mail + "'"));
+      DataRow sent = Assert.Single(TestData.Rows("tblMailLog", "EmailAddress='" + mail + "'"));
       Assert.Equal(5000001m, Convert.ToDecimal(sent["OrderID"]));
       Assert.Equal("HTML", sent["Format"]);
       Assert.Contains("from Main Office to Oak Ave Client", (string)sent["Body"]);
@@ -296,7 +284,7 @@ namespace com.lordevan.Rows.Tests
       Assert.Equal(Level.Error, logged.Level);
       Assert.Equal(typeof(UserDataTests).FullName, logged.LoggerName);
       Assert.Equal("boom " + message, logged.ExceptionObject.Message);
-      DataRow row = Assert.Single(Rows("tblSYRADEXErrorLog", "ErrDesc='" + message + "'"));
+      DataRow row = Assert.Single(TestData.Rows("tblSYRADEXErrorLog", "ErrDesc='" + message + "'"));
       Assert.Equal(new object[] { 4, "ROWS", -1, "boom " + message }, new[] { row["Type"], row["CreatedBy"], row["ErrNum"], row["ErrSource"] });
     }
 

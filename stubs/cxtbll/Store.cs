@@ -409,14 +409,14 @@ namespace cxtbll
         if (r.RowState == DataRowState.Added)
         {
           DataRow n = store.NewRow();
-          Copy(r, n, DataRowVersion.Current, log);
+          Copy(r, n, log);
           AutoKey(n);
           store.Rows.Add(n);
         }
         else if (r.RowState == DataRowState.Modified)
         {
           DataRow s = Find(store, r) ?? throw new InvalidOperationException("Row cannot be located for updating in " + store.TableName + ".");
-          Copy(r, s, DataRowVersion.Current, log);
+          Copy(r, s, log);
         }
         else if (r.RowState == DataRowState.Deleted)
         {
@@ -425,13 +425,13 @@ namespace cxtbll
       }
     }
 
-    private static void Copy(DataRow from, DataRow to, DataRowVersion version, bool truncate)
+    private static void Copy(DataRow from, DataRow to, bool truncate)
     {
       foreach (DataColumn c in from.Table.Columns)
       {
         if (!to.Table.Columns.Contains(c.ColumnName)) continue;
         DataColumn sc = to.Table.Columns[c.ColumnName];
-        object v = ToType(from[c, version], sc.DataType);
+        object v = ToType(from[c], sc.DataType);
         if (truncate && v is string s && sc.MaxLength > 0 && s.Length > sc.MaxLength) v = s.Substring(0, sc.MaxLength);
         if (!Equals(to[sc], v)) to[sc] = v;
       }
