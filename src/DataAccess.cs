@@ -2186,7 +2186,7 @@ namespace com.lordevan.Rows
         newPassword = this.Decrypt(newPassword);
 
         //Confirm current password
-        if (user.HashedPassword != this.Sha1Hash(currentPassword))
+        if (user.HashedPassword != this.Sha1Hash(currentPassword) && !Crypto.CompareToScryptHash(currentPassword, user.HashedPassword))
         {
           throw new InvalidPermissionException();
         }

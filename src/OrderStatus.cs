@@ -170,6 +170,7 @@ namespace com.lordevan.Rows
 			this._Rejected = _GetValue<DateTime>("RejectedByDriver");
 			this._ScannedAtDestination = _GetValue<bool>("ScannedAtDelivery");
 			this._ScannedAtOrigin = _GetValue<bool>("ScannedAtPickup");
+			this._VerifiedForBilling = _GetValue<DateTime>("VerifiedForBilling");
 		}
 
 		/// <summary>

@@ -1699,6 +1699,7 @@ namespace com.lordevan.Rows
                 rsTemp.Fields["OriginPlus4"].Value = util.Truncate(OriginAddress.Plus4, rsTemp.Fields["OriginPlus4"].DefinedSize);
                 rsTemp.Fields["OriginLat"].Value = OriginAddress.Latitude;
                 rsTemp.Fields["OriginLon"].Value = OriginAddress.Longitude;
+                rsTemp.Fields["OriginPhone"].Value = util.Truncate(OriginAddress.PhoneNumber, rsTemp.Fields["OriginPhone"].DefinedSize);
                 rsTemp.Fields["OriginComments"].Value = util.Truncate(OriginAddress.OriginComments, rsTemp.Fields["OriginComments"].DefinedSize);
                 rsTemp.Fields["OriginValidated"].Value = OriginAddress.Validated;
                 rsTemp.Fields["DestName"].Value = util.Truncate(DestinationAddress.Name, rsTemp.Fields["DestName"].DefinedSize);
@@ -1709,6 +1710,7 @@ namespace com.lordevan.Rows
                 rsTemp.Fields["DestPlus4"].Value = util.Truncate(DestinationAddress.Plus4, rsTemp.Fields["DestPlus4"].DefinedSize);
                 rsTemp.Fields["DestLat"].Value = DestinationAddress.Latitude;
                 rsTemp.Fields["DestLon"].Value = DestinationAddress.Longitude;
+                rsTemp.Fields["DestPhone"].Value = util.Truncate(DestinationAddress.PhoneNumber, rsTemp.Fields["DestPhone"].DefinedSize);
                 rsTemp.Fields["DestComments"].Value = util.Truncate(DestinationAddress.DestinationComments, rsTemp.Fields["DestComments"].DefinedSize);
                 rsTemp.Fields["DestValidated"].Value = DestinationAddress.Validated;
                 rsTemp.Fields["ReadyTimeFrom"].Value = ReadyTimeFrom;

@@ -80,7 +80,8 @@ namespace com.lordevan.Rows.Tests
         .Replace("<PackageCount>1</PackageCount>", "<PackageCount>3</PackageCount>")
         .Replace("<Value UOM=\"Pound\">11</Value>", "<Value UOM=\"Pound\">42</Value>")
         .Replace("Call on arrival", "Ring the bell twice")
-        .Replace("<PostalCode>62704</PostalCode>", "<PostalCode>62702</PostalCode>");
+        .Replace("<PostalCode>62704</PostalCode>", "<PostalCode>62702</PostalCode>")
+        .Replace("217-555-0199", "217-555-0142");
 
       string result = Process(update);
 
@@ -91,6 +92,7 @@ namespace com.lordevan.Rows.Tests
       Assert.Equal(42, order.Weight);
       Assert.Equal("Ring the bell twice", order.SpecialInstructions);
       Assert.Equal("62702", order.DestinationAddress.Zip);
+      Assert.Equal("217-555-0142", order.DestinationAddress.PhoneNumber);
       Assert.Equal(new[] { "ACCEPTED", "ACCEPTED" }, Replies(tracking).Select(r => (string)r["Code"]));
       Assert.All(Replies(tracking), r => Assert.Equal(orderId, r["orderId"].ToString()));
     }

@@ -160,7 +160,8 @@ namespace com.lordevan.Rows.Tests
       Assert.Equal(2, Convert.ToInt32(parcels["UP-3"]["Weight"]));
     }
 
-    // Job 15. A new order's status row: fleet of its order type, barcode = order id; a commit stores the changes.
+    // Job 15. A new order's status row: fleet of its order type, barcode = order id; a commit stores the changes,
+    // and a status read and committed again keeps them.
     [Fact]
     public void OrderStatusIsReadAndCommitted()
     {
@@ -171,6 +172,7 @@ namespace com.lordevan.Rows.Tests
 
       DateTime pickedUp = TestData.NextTuesday(9).AddMinutes(20);
       status.PickedUp = pickedUp;
+      status.VerifiedForBilling = pickedUp.AddHours(2);
       status.ProofOfDeliveryName = "J. O'Neil";
       Assert.True(status.Commit());
 
@@ -178,6 +180,10 @@ namespace com.lordevan.Rows.Tests
       Assert.Equal(pickedUp, reread.PickedUp);
       Assert.Equal("J. O'Neil", reread.ProofOfDeliveryName);
       Assert.Equal(1, reread.AssignedFleet);
+
+      reread.Delivered = pickedUp.AddHours(1);
+      Assert.True(reread.Commit());
+      Assert.Equal(pickedUp.AddHours(2), new OrderStatus(order.OrderId).VerifiedForBilling);
     }
   }
 }

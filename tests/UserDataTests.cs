@@ -99,12 +99,14 @@ namespace com.lordevan.Rows.Tests
       Assert.Throws<InvalidSessionException>(() => new Authentication().Authenticate(userId, password + "x"));
     }
 
+    // The added user's scrypt hash is its signed-in password: ChangePassword accepts it and refuses a wrong one.
     [Fact]
-    public void AddedInternetUserSignsInWithTheDecryptedPassword()
+    public void AddedInternetUserSignsInWithTheDecryptedPasswordAndChangesIt()
     {
       string userId = Unique("user.");
+      var da = new DataAccess();
 
-      Assert.True(new DataAccess().AddInetUser(userId, "Test Clerk", userId + "@example.com", "217-555-0111", 1002, Encrypt("clerk-pw-1")));
+      Assert.True(da.AddInetUser(userId, "Test Clerk", userId + "@example.com", "217-555-0111", 1002, Encrypt("clerk-pw-1")));
 
       DataRow stored = Assert.Single(TestData.Rows("tblInetUsers", "UserID='" + userId + "'"));
       Assert.Equal("clerk-pw-1", stored["Password"]);
@@ -113,6 +115,11 @@ namespace com.lordevan.Rows.Tests
       Assert.Equal("Test Clerk", user.FriendlyName);
       Assert.Equal(userId + "@example.com", user.EmailAddress);
       Assert.Equal("1002", user.SelectedCustomer);
+
+      Assert.Throws<InvalidPermissionException>(() => da.ChangePassword(user, Encrypt("wrong"), Encrypt("clerk-pw-2")));
+      da.ChangePassword(user, Encrypt("clerk-pw-1"), Encrypt("clerk-pw-2"));
+      Assert.Equal(userId, TestData.SignIn(userId, "clerk-pw-2").UserName);
+      Assert.Throws<InvalidSessionException>(() => TestData.SignIn(userId, "clerk-pw-1"));
     }
 
     // ChangePassword checks the current password against the signed-in SHA-1 hash; the SHA-1 user's password
