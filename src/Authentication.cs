@@ -95,23 +95,28 @@ public class Authentication
         authDT.Locale = CultureInfo.InvariantCulture;
         string hashedPassword = "";
 
+        string authenticationToken = "";
+        string serverToken = "";
+
         bool matched = false;
         foreach (DataRow row in authDT.Rows)
         {
-            matched = Crypto.CompareToScryptHash(password, row["AuthenticationToken"].ToString());
+            // The password is checked against the session's password hash; the session's own
+            // authentication token, which is no password and no hash, is accepted in its place.
+            matched = Crypto.CompareToScryptHash(password, row["HashedPassword"].ToString());
             if (!matched)
             {
                 matched = password.Equals(row["AuthenticationToken"].ToString());
             }
-            if (!matched && Crypto.Sha1Hash(password).Equals(row["AuthenticationToken"].ToString()))
+            if (!matched && Crypto.Sha1Hash(password).Equals(row["HashedPassword"].ToString()))
             {
-                hashedPassword = Crypto.Sha1Hash(password);
                 matched = true;
-                break;
             }
-            else if (matched)
+            if (matched)
             {
-                hashedPassword = row["AuthenticationToken"].ToString();
+                hashedPassword = row["HashedPassword"].ToString();
+                authenticationToken = row["AuthenticationToken"].ToString();
+                serverToken = row["ServerToken"].ToString();
                 break;
             }
         }
@@ -122,8 +127,8 @@ public class Authentication
             _AuthenticationToken = new SafeString();
 
             _HashedPassword.EncodeNoChanges(hashedPassword);
-            _ServerToken = hashedPassword;
-            _AuthenticationToken.EncodeNoChanges(hashedPassword);
+            _ServerToken = serverToken;
+            _AuthenticationToken.EncodeNoChanges(authenticationToken);
             _UserName = su;
 
             return true;
@@ -182,14 +187,15 @@ public class Authentication
 
         string HashedPassword = userDT.Rows[0]["Password"].ToString();
 
+        // A hosted login, or a user without a password, signs in with the server token it is handed
         if (isHostedLogin || String.IsNullOrEmpty(HashedPassword))
         {
-            HashedPassword = util.Sha1Hash("?HOSTED!");
+            HashedPassword = ServerToken;
         }
 
         try
         {
-            sp.EncodeNoChanges(HashedPassword);
+            sp.EncodeNoChanges(Crypto.ScryptHash(HashedPassword));
         }
         catch (UnvalidatedInputException x)
         {
@@ -202,9 +208,8 @@ public class Authentication
             throw new CxtException("Unable to read in required user information");
         }
 
-        // If we're using a hashed password, we need to set the authentication token to match the password, so use
-        // the hashed password as a "token"
-        authenticationToken = HashedPassword;
+        // The session keeps the hash of the password; its authentication token is a new token of its own
+        authenticationToken = Crypto.createToken();
 
         try
         {
@@ -288,7 +293,10 @@ public class Authentication
         {
             sp.EncodeHashedPassword(HashedPassword);
         }
-        catch { }
+        catch (UnvalidatedInputException x)
+        {
+            throw new CxtException("Unable to encode HashedPassword", x);
+        }
 
         try
         {
@@ -296,8 +304,8 @@ public class Authentication
                 + su.ToString()
                 + "', @CustID='" + sc.ToString()
                 + "', @HashedPassword='" + HashedPassword
-                + "', @ServerToken='" + HashedPassword + "'"
-                + ", @AuthenticationToken='" + HashedPassword + "'");
+                + "', @ServerToken='" + ServerToken + "'"
+                + ", @AuthenticationToken='" + Crypto.createToken() + "'");
         }
         catch (Exception e) // Fail gracefully?
         {

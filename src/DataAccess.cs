@@ -240,8 +240,11 @@ namespace com.lordevan.Rows
           }
         }
       }
-      catch
-      { }
+      catch (Exception ex)
+      {
+        _ErrorLog.LogError("Unable to fetch " + storedProcedure + ".", ex);
+        throw;
+      }
 
       return ds;
     }
@@ -262,7 +265,17 @@ namespace com.lordevan.Rows
 
       rst = DEPRECATED_FetchGenericRecordsetSP(storedProcedure, parameters, lockType, options);
 
-      return (RecordSetToDataTable(rst));
+      try
+      {
+        return (RecordSetToDataTable(rst));
+      }
+      finally
+      {
+        if (rst != null)
+        {
+          rst.Close();
+        }
+      }
     }
 
     public Recordset DEPRECATED_FetchGenericRecordsetSP(string storedProcedure, string parameters)
@@ -451,7 +464,7 @@ namespace com.lordevan.Rows
       }
       finally
       {
-        FreeComObject(_CxtFetch);
+        FreeComObject(_CxtPermissions);
       }
 
       return result;
@@ -1587,7 +1600,7 @@ namespace com.lordevan.Rows
 
         dt.MoveFirst();
 
-        result = Convert.ToInt32( dt.Fields["TZBias"].Value ) - System.TimeZone.CurrentTimeZone.GetUtcOffset(System.DateTime.Now).Hours * 60; 
+        result = Convert.ToInt32( dt.Fields["TZBias"].Value ) - (int)System.TimeZone.CurrentTimeZone.GetUtcOffset(System.DateTime.Now).TotalMinutes; 
       }
       catch (Exception e)
       {
@@ -1957,6 +1970,10 @@ namespace com.lordevan.Rows
       try
       {
         rst = DEPRECATED_FetchGenericRecordsetSP("spInsertXImportAudit", "@CustID=" + customerId.ToString() + ",@Type='" + EscapeSqlString(processType.Length > 10 ? processType.Substring(0, 10) : processType) + "',@TotalSuccessful=" + successful.ToString() + ",@TotalFailed=" + failed.ToString() + ",@ProcessDate='" + processDate.ToString() + "',@IPAddress='" + EscapeSqlString(ipAddress ?? "N/A") + "'", LockTypeEnum.adLockOptimistic, null);
+        if (rst != null)
+        {
+          rst.Close();
+        }
         rst = null;
 
         if (!string.IsNullOrEmpty(errorMessage))
@@ -2154,7 +2171,7 @@ namespace com.lordevan.Rows
       {
         password = this.Decrypt(password);
 
-        this.DEPRECATED_FetchGenericRecordsetSP("spInsertInetUser", "@USERID = '" + EscapeSqlString(userId) + "',@CUSTID = '" + custId.ToString() + "',@EMAIL = '" + EscapeSqlString(email) + "',@PHONE = '" + EscapeSqlString(phone) + "',@FRIENDLYNAME = '" + EscapeSqlString(name) + "',@PASSWORD = '" + EscapeSqlString(password) + "',@HASHEDPASSWORD = '" + Crypto.ScryptHash(password) + "'", LockTypeEnum.adLockReadOnly, System.Reflection.Missing.Value);
+        this.DEPRECATED_FetchGenericRecordsetSP("spInsertInetUser", "@USERID = '" + EscapeSqlString(userId) + "',@CUSTID = '" + custId.ToString() + "',@EMAIL = '" + EscapeSqlString(email) + "',@PHONE = '" + EscapeSqlString(phone) + "',@FRIENDLYNAME = '" + EscapeSqlString(name) + "',@PASSWORD = '',@HASHEDPASSWORD = '" + Crypto.ScryptHash(password) + "'", LockTypeEnum.adLockReadOnly, System.Reflection.Missing.Value);
 
         return (true);
       }
@@ -2190,9 +2207,9 @@ namespace com.lordevan.Rows
         {
           throw new InvalidPermissionException();
         }
-        string strNewHashedPassword = this.Sha1Hash(newPassword);
+        string strNewHashedPassword = Crypto.ScryptHash(newPassword);
         //Save password
-        this.DEPRECATED_FetchGenericRecordsetSP("spRowsUpdateUser", "@USERID = '" + EscapeSqlString(user.UserName) + "',@PASSWORD = '" + EscapeSqlString(newPassword) + "',@HASHEDPASSWORD = '" + strNewHashedPassword + "'", LockTypeEnum.adLockReadOnly,System.Reflection.Missing.Value);
+        this.DEPRECATED_FetchGenericRecordsetSP("spRowsUpdateUser", "@USERID = '" + EscapeSqlString(user.UserName) + "',@PASSWORD = '',@HASHEDPASSWORD = '" + strNewHashedPassword + "'", LockTypeEnum.adLockReadOnly,System.Reflection.Missing.Value);
         serverToken = this.Sha1Hash(user.ServerToken + strNewHashedPassword);
         //Update session
         this.DEPRECATED_FetchGenericRecordsetSP("spRowsUpdateSessions", "@USERID = '" + EscapeSqlString(user.UserName) + "',@OLDAUTHTOKEN = '" + EscapeSqlString(user.AuthenticationToken) + "',@AUTHENTICATIONTOKEN = '" + serverToken + "',@HASHEDPASSWORD = '" + strNewHashedPassword + "'", LockTypeEnum.adLockReadOnly, System.Reflection.Missing.Value);
@@ -2231,6 +2248,10 @@ namespace com.lordevan.Rows
       }
       finally
       {
+        if (rst != null)
+        {
+          rst.Close();
+        }
         rst = null;
       }
       return orderType;

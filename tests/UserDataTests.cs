@@ -75,28 +75,47 @@ namespace com.lordevan.Rows.Tests
       Assert.Equal("1001", new UserProfile(Alice, AlicePassword).SelectedCustomer);
     }
 
-    // The session token is the stored scrypt hash, the stored SHA-1 hash (RequestServerToken) or the plain
-    // password (RequestServerTokenXTracking); Authenticate matches the password against each.
+    // The session keeps the stored hash (RequestServerToken) or a scrypt hash of the stored password
+    // (RequestServerTokenXTracking), the server token handed back and a new authentication token; Authenticate
+    // matches the password against the hash, or takes the session's token, but never the stored hash itself.
     [Theory]
     [InlineData(Alice, AlicePassword, false)]
     [InlineData(Gateway, "secret", false)]
-    [InlineData(Gateway, "secret", true)]
+    [InlineData(Alice, AlicePassword, true)]
     public void AuthenticateMatchesThePasswordWithTheSessionToken(string userId, string password, bool xTracking)
     {
       var requester = new Authentication();
       string serverToken = xTracking ? requester.RequestServerTokenXTracking(userId) : requester.RequestServerToken(userId);
 
       DataRow stored = Assert.Single(TestData.Rows("tblInetUsers", "UserID='" + userId + "'"));
-      string expected = xTracking ? (string)stored["Password"] : (string)stored["HashedPassword"];
       DataRow session = Assert.Single(TestData.Rows("tblInetSessions", "UserID='" + userId + "'"));
-      Assert.Equal(expected, session["AuthenticationToken"]);
-      Assert.Equal(xTracking ? serverToken : expected, session["ServerToken"]);
+      string sessionHash = (string)session["HashedPassword"];
+      Assert.True(xTracking ? Crypto.CompareToScryptHash(password, sessionHash) : sessionHash == (string)stored["HashedPassword"]);
+      Assert.NotEqual(stored["Password"], session["AuthenticationToken"]);
+      Assert.NotEqual(sessionHash, session["AuthenticationToken"]);
+      Assert.Equal(serverToken, session["ServerToken"]);
       Assert.Equal(Convert.ToInt32(stored["CustID"]), Convert.ToInt32(session["CustID"]));
       var auth = new Authentication();
       Assert.True(auth.Authenticate(userId, password));
-      Assert.Equal(expected, auth.HashedPassword);
+      Assert.Equal(sessionHash, auth.HashedPassword);
+      Assert.Equal(session["AuthenticationToken"], auth.AuthenticationToken);
+      Assert.Equal(serverToken, auth.ServerToken);
       Assert.Equal(userId, auth.UserName);
+      Assert.True(new Authentication().Authenticate(userId, auth.AuthenticationToken));
       Assert.Throws<InvalidSessionException>(() => new Authentication().Authenticate(userId, password + "x"));
+      Assert.Throws<InvalidSessionException>(() => new Authentication().Authenticate(userId, (string)stored["HashedPassword"]));
+    }
+
+    // A hosted login signs in with the server token it is handed.
+    [Fact]
+    public void HostedLoginSignsInWithItsServerToken()
+    {
+      string serverToken = new Authentication().RequestServerTokenXTracking(Alice, true);
+
+      DataRow session = Assert.Single(TestData.Rows("tblInetSessions", "UserID='" + Alice + "'"));
+      Assert.True(Crypto.CompareToScryptHash(serverToken, (string)session["HashedPassword"]));
+      Assert.True(new Authentication().Authenticate(Alice, serverToken));
+      TestData.SignIn();
     }
 
     // The added user's scrypt hash is its signed-in password: ChangePassword accepts it and refuses a wrong one.
@@ -109,7 +128,7 @@ namespace com.lordevan.Rows.Tests
       Assert.True(da.AddInetUser(userId, "Test Clerk", userId + "@example.com", "217-555-0111", 1002, Encrypt("clerk-pw-1")));
 
       DataRow stored = Assert.Single(TestData.Rows("tblInetUsers", "UserID='" + userId + "'"));
-      Assert.Equal("clerk-pw-1", stored["Password"]);
+      Assert.Equal("", stored["Password"].ToString());
       Assert.True(Crypto.CompareToScryptHash("clerk-pw-1", (string)stored["HashedPassword"]));
       UserProfile user = TestData.SignIn(userId, "clerk-pw-1");
       Assert.Equal("Test Clerk", user.FriendlyName);
@@ -122,8 +141,8 @@ namespace com.lordevan.Rows.Tests
       Assert.Throws<InvalidSessionException>(() => TestData.SignIn(userId, "clerk-pw-1"));
     }
 
-    // ChangePassword checks the current password against the signed-in SHA-1 hash; the SHA-1 user's password
-    // is set back afterwards.
+    // ChangePassword checks the current password against the signed-in SHA-1 hash and stores a scrypt hash of the
+    // new one, without the password itself; the user's password is set back afterwards.
     [Fact]
     public void ChangePasswordStoresTheNewPasswordAndUpdatesTheSession()
     {
@@ -134,10 +153,10 @@ namespace com.lordevan.Rows.Tests
       string token = da.ChangePassword(user, Encrypt("secret"), Encrypt("secret-2"));
       try
       {
-        Assert.Equal(Crypto.Sha1Hash(Crypto.Sha1Hash("secret") + Crypto.Sha1Hash("secret-2")), token);
         DataRow stored = Assert.Single(TestData.Rows("tblInetUsers", "UserID='" + Gateway + "'"));
-        Assert.Equal("secret-2", stored["Password"]);
-        Assert.Equal(Crypto.Sha1Hash("secret-2"), stored["HashedPassword"]);
+        Assert.Equal(Crypto.Sha1Hash(user.ServerToken + stored["HashedPassword"]), token);
+        Assert.Equal("", stored["Password"].ToString());
+        Assert.True(Crypto.CompareToScryptHash("secret-2", (string)stored["HashedPassword"]));
         Assert.Equal(token, Assert.Single(TestData.Rows("tblInetSessions", "UserID='" + Gateway + "'"))["AuthenticationToken"]);
         Assert.Equal(Gateway, TestData.SignIn(Gateway, "secret-2").UserName);
       }
