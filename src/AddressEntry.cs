@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Xml.Serialization;
 using ADODB;
 
@@ -226,12 +227,13 @@ namespace com.lordevan.Rows
 				_Suite = "Ste " + _Suite;
 			}
 
+            Recordset zipInfo = null;
             try
             {
                 // Look up the state from the postal code if it isn't a two-letter code
                 if( State != null && State.Length != 2 )
                 {
-                    Recordset zipInfo = ds.DEPRECATED_FetchGenericRecordsetSP( "spGetTimeZoneOffset",
+                    zipInfo = ds.DEPRECATED_FetchGenericRecordsetSP( "spGetTimeZoneOffset",
                         "@PostalCode='" + EscapeSql( Zip ) + "'" );
                     ds.VerifySingleResult( zipInfo );
                     _State = zipInfo.Fields[ "StateProvince" ].Value.ToString() ?? string.Empty;
@@ -240,6 +242,13 @@ namespace com.lordevan.Rows
             catch( Exception ex )
             {
                 _ErrorLog.LogError( "Unable to retrieve postal code information.", ex );
+            }
+            finally
+            {
+                if( zipInfo != null )
+                {
+                    zipInfo.Close();
+                }
             }
 
 			try
@@ -402,6 +411,7 @@ namespace com.lordevan.Rows
                 }
 
                 addressDT = ds.RecordSetToDataTable( result );
+                result.Close();
 
                 foreach( DataRow dr in addressDT.Rows )
                 {
@@ -431,11 +441,11 @@ namespace com.lordevan.Rows
 
             try
 			{
-                result = ds.DEPRECATED_FetchGenericRecordsetSP( sp, "@PointID=" + pointId
+                result = ds.DEPRECATED_FetchGenericRecordsetSP( sp, "@PointID='" + EscapeSql( pointId ) + "'"
                     + ",@Validated=" + Validated.ToString()
 					+ ","
                     + ( (sp != "spUpdateInetAddressPoint") ? "@UserID='" + EscapeSql( user.UserName ) + "'," : "" )
-                    + "@Lat='" + Latitude.ToString() + "',@Lon='" + Longitude.ToString() + "',"
+                    + "@Lat='" + Latitude.ToString( CultureInfo.InvariantCulture ) + "',@Lon='" + Longitude.ToString( CultureInfo.InvariantCulture ) + "',"
                     + args );
 
 				if( result.EOF == false && result.BOF == false && ds.FieldExists( result, "PointID" ) == true )

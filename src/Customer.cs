@@ -70,6 +70,9 @@ namespace com.lordevan.Rows {
                     try {
                         FillAddressBook();
                     } catch (NotAuthenticatedException) {
+                    } catch {
+                        _AddressBook = null;
+                        throw;
                     }
                 }
 
@@ -134,7 +137,7 @@ namespace com.lordevan.Rows {
             }
 
             // Make sure the returned recordset has everything we need.
-            var addressBookFields = new string[] { "Name", "Address", "City", "State", "Zip", "Plus4", "OriginComments", "DestComments", "Validated", "Phone", "Barcode" };
+            var addressBookFields = new string[] { "PointID", "Name", "Address", "City", "State", "Zip", "Plus4", "OriginComments", "DestComments", "Validated", "Phone", "Barcode" };
             
             while (!rstAddressBook.BOF && !rstAddressBook.EOF) {
                 if (ds.FieldExists(rstAddressBook, addressBookFields)) {

@@ -32,7 +32,7 @@ namespace com.lordevan.Rows
         public ServerSettings()
         {
             DataAccess ds = new DataAccess();
-            System.Data.DataTable rstRecordset = ds.FetchGenericDataTableSP("spGetTimezoneOffsetByPostalCode", "@PostalCode=NULL, @PostDate='" + DateTime.Now.ToString() + "'");
+            System.Data.DataTable rstRecordset = ds.FetchGenericDataTableSP("spGetTimezoneOffsetByPostalCode", "@PostalCode=NULL, @PostDate='" + DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "'");
 
             serverOffset = Convert.ToInt16(rstRecordset.Rows[0]["ServerGMTOffset"]); 
         }

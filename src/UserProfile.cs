@@ -46,6 +46,11 @@ namespace com.lordevan.Rows
                     catch (NotAuthenticatedException)
                     {
                     }
+                    catch
+                    {
+                        _AddressBook = null;
+                        throw;
+                    }
                 }
 
                 return _AddressBook;
@@ -388,6 +393,7 @@ namespace com.lordevan.Rows
                 }
                 else
                 {
+                    rstCustomerList.Close();
                     throw new DatabaseFormatException("Query against the database did not return the expected fields");
                 }
             }
@@ -452,6 +458,7 @@ namespace com.lordevan.Rows
             }
             else
             {
+                rstSessionStatus.Close();
                 throw new DatabaseFormatException("Customer ID does not exist in the returned query");
             }
 
@@ -490,6 +497,7 @@ namespace com.lordevan.Rows
                 }
                 else
                 {
+                    rstSessionStatus.Close();
                     throw new DatabaseFormatException("The expected default customer fields were not present in the user's session");
                 }
             }

@@ -214,6 +214,20 @@ namespace com.lordevan.Rows.Tests
     }
 
     [Fact]
+    public void SaveAddressUpdatesTheAddressOfItsId()
+    {
+      UserProfile user = TestData.SignIn(Alice, AlicePassword);
+      string name = Unique("Dock ");
+      AddressEntry saved = new AddressEntry { Name = name, Address = "5 Dock St", City = "Springfield", State = "IL", Zip = "62702" }.SaveAddress(user, true);
+
+      var changed = new AddressEntry { AddressId = saved.AddressId, Name = name, Address = "7 Dock St", City = "Springfield", State = "IL", Zip = "62702", DestinationComments = "Gate B" };
+
+      Assert.Equal(saved.AddressId, changed.SaveAddress(user, true).AddressId);
+      DataRow row = Assert.Single(TestData.Rows("tblAddressPoints", "PointID=" + saved.AddressId.Substring(1)));
+      Assert.Equal(new[] { name, "7 Dock St", "Gate B" }, new[] { row["Name"], row["Address"].ToString().Trim(), row["DestComments"] });
+    }
+
+    [Fact]
     public void AddressBooksOfTheUserAndOfTheCustomer()
     {
       UserProfile user = TestData.SignIn(Alice, AlicePassword);
