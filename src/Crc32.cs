@@ -16,7 +16,7 @@ namespace com.lordevan.Rows
 /// </summary>
 public class Crc32
 {
-    private uint polynomial = 0x04C11DB7;
+    private uint polynomial = 0xEDB88320;
     private uint seed = 0xffffffff;
     private uint[] _table;
 
@@ -120,13 +120,13 @@ public class Crc32
     }
 
     /// <summary>
-    /// Serializes the object to Json and returns its ASCII bytes.
+    /// Serializes the object to Json and returns its UTF-8 bytes.
     /// </summary>
     /// <param name="input">Some object for serialization to bytes </param>
     /// <returns></returns>
     private byte[] ObjectToBuffer(object input)
     {
-        return System.Text.Encoding.ASCII.GetBytes(Newtonsoft.Json.JsonConvert.SerializeObject(input));
+        return System.Text.Encoding.UTF8.GetBytes(Newtonsoft.Json.JsonConvert.SerializeObject(input));
     }
 
     /// <summary>

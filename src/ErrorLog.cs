@@ -246,10 +246,10 @@ namespace com.lordevan.Rows {
 					err_source = exception.Message;
 					StackTrace trace = new StackTrace(exception, true);
 					// Frame 0 is the frame where the exception was thrown. Without debug symbols
-					// the file name is null, the split throws, and ErrProc stays empty.
+					// the file name is null, and ErrModule stays empty.
 					err_line = trace.GetFrame(0).GetFileLineNumber().ToString();
 					err_mod = trace.GetFrame(0).GetFileName();
-					string[] temp = err_mod.Split('\\');
+					string[] temp = ( err_mod ?? "" ).Split('\\');
 					// Keeps only the file name. For example, "C:\src\Order.cs" becomes "Order.cs".
 					if( temp.Length > 0 ) err_mod = temp[temp.Length - 1]; else err_mod = "";
 					err_proc = trace.GetFrame(0).GetMethod().Name;

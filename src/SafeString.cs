@@ -170,7 +170,11 @@ namespace com.lordevan.Rows
                             hasNoSubstitutions = true;
                         }
 
-                        if (!String.IsNullOrEmpty(safeString))
+                        if (decimalPlaces <= 0)
+                        {
+                            hasNoSubstitutions = hasNoSubstitutions || pieces[1].Length > 0;
+                        }
+                        else if (!String.IsNullOrEmpty(safeString))
                         {
                             if (!String.IsNullOrEmpty(_safeString))
                             {
@@ -194,7 +198,8 @@ namespace com.lordevan.Rows
                         }
                         break;
                     default:
-                        return EncodeDecimal(pieces[0] + "." + pieces[1], maxLength, decimalPlaces);
+                        EncodeDecimal(pieces[0] + "." + pieces[1], maxLength, decimalPlaces);
+                        throw new UnvalidatedInputException("Too many decimal points");
                 }
             }
             catch (UnvalidatedInputException)
@@ -217,7 +222,7 @@ namespace com.lordevan.Rows
         //
         public Boolean EncodeAlphanumeric(String input, int maxLength)
         {
-            String regex = @"\W";
+            String regex = "[^A-Za-z0-9]";
             return Encode(input, maxLength, regex);
         }
 
@@ -293,8 +298,9 @@ namespace com.lordevan.Rows
         {
             int maxIntLength = Int32.MaxValue.ToString().Length;
             Boolean value = EncodeNumeric(input, maxIntLength);
+            long id;
 
-            if (Convert.ToInt64(ToString()) > Int32.MaxValue || Convert.ToInt64(ToString()) < 0)
+            if (!Int64.TryParse(ToString(), out id) || id > Int32.MaxValue || id < 0)
             {
                 throw new UnvalidatedInputException();
             }

@@ -70,7 +70,7 @@ namespace com.lordevan.Rows
 
         public String GenerateRandomPrintableString(int maxLength)
         {
-            return GenerateRandomString(maxLength, 33, 126);
+            return GenerateRandomString(maxLength, 33, 127);
         }
 
         public String GenerateRandomPrintableString()
@@ -86,11 +86,11 @@ namespace com.lordevan.Rows
             {
                 if (_random.NextDouble() > .5)
                 {
-                    builder.Append(GenerateRandomString(1, 65, 90));
+                    builder.Append(GenerateRandomString(1, 65, 91));
                 }
                 else
                 {
-                    builder.Append(GenerateRandomString(1, 97, 122));
+                    builder.Append(GenerateRandomString(1, 97, 123));
                 }
             }
 
@@ -114,7 +114,7 @@ namespace com.lordevan.Rows
                 }
                 else
                 {
-                    builder.Append((int)GenerateRandomNumber(9));
+                    builder.Append((int)GenerateRandomNumber(10));
                 }
             }
 
@@ -144,7 +144,7 @@ namespace com.lordevan.Rows
                     // There is a lower chance that a random numbe cwill be placed in the username
                     if (_random.NextDouble() < .9)
                     {
-                        name = name + ((int)GenerateRandomNumber(9));
+                        name = name + ((int)GenerateRandomNumber(10));
                     }
                     else // A very small chance that a strange character will be added
                     {

@@ -16,7 +16,7 @@ namespace com.lordevan.Rows.Tests
     [Theory]
     [InlineData("Alphabetic", "ab1-c", "abc")]
     [InlineData("Numeric", "12a.5-", "12.5")]
-    [InlineData("Alphanumeric", "a b_1!'", "ab_1")]
+    [InlineData("Alphanumeric", "a b_1!'\u00e9", "ab1")]
     [InlineData("Email", "jo hn@x.com<'", "john@x.com")]
     [InlineData("PrintableString", "a\tb\u00e9c'", "abc''")]
     [InlineData("HashedPassword", "ABC'def", "abcdef")]
@@ -52,10 +52,16 @@ namespace com.lordevan.Rows.Tests
       Assert.Equal(expected, safe.ToString());
     }
 
-    [Fact]
-    public void EncodeDecimalRefusesExtraDecimalPlaces()
+    // Refused, and the number kept stops at the allowed places; zero places keep no point.
+    [Theory]
+    [InlineData("12.345", 2, "12.34")]
+    [InlineData("12.5", 0, "12")]
+    [InlineData("1.2.3", 2, "1.2")]
+    public void EncodeDecimalRefusesExtraDecimalPlaces(string input, int decimalPlaces, string kept)
     {
-      Assert.Throws<UnvalidatedInputException>(() => new SafeString().EncodeDecimal("12.345", 5, 2));
+      var safe = new SafeString();
+      Assert.Throws<UnvalidatedInputException>(() => safe.EncodeDecimal(input, 5, decimalPlaces));
+      Assert.Equal(kept, safe.ToString());
     }
 
     [Fact]
@@ -65,6 +71,8 @@ namespace com.lordevan.Rows.Tests
       Assert.True(safe.EncodeCustomerId("2147483647"));
       Assert.Equal("2147483647", safe.ToString());
       Assert.Throws<UnvalidatedInputException>(() => new SafeString().EncodeCustomerId("2147483648"));
+      Assert.Throws<UnvalidatedInputException>(() => new SafeString().EncodeCustomerId(""));
+      Assert.Throws<UnvalidatedInputException>(() => new SafeString().EncodeCustomerId("12.5"));
     }
 
     // Job 19. Expected digests from sha1sum / sha256sum.
@@ -103,19 +111,20 @@ namespace com.lordevan.Rows.Tests
       Assert.False(Crypto.CompareToScryptHash("s3cret", Crypto.Sha1Hash("s3cret")));
     }
 
-    // Crc32 runs the reflected loop with the unreflected polynomial 0x04C11DB7, so its value is not the
-    // IEEE CRC-32 (0xCBF43926 for "123456789"); expected values come from a separate Python run of that loop.
+    // The standard CRC-32 check value; expected values agree with Python's zlib.crc32.
     [Fact]
     public void Crc32OfKnownBytes()
     {
-      Assert.Equal(0xFC4F2BE9u, new Crc32().CalculateCrc(Encoding.ASCII.GetBytes("123456789")));
+      Assert.Equal(0xCBF43926u, new Crc32().CalculateCrc(Encoding.ASCII.GetBytes("123456789")));
     }
 
     // An object is checksummed as its JSON text ("\"123456789\""), and the bytes are big-endian.
+    // Text that differs only in a non-ASCII letter checksums differently.
     [Fact]
     public void ComputeCrc32ChecksumsTheJsonBigEndian()
     {
-      Assert.Equal(new byte[] { 0xFA, 0x4E, 0x82, 0xA9 }, Crypto.ComputeCrc32("123456789"));
+      Assert.Equal(new byte[] { 0x83, 0x59, 0x30, 0x21 }, Crypto.ComputeCrc32("123456789"));
+      Assert.NotEqual(Crypto.ComputeCrc32("caf\u00e9"), Crypto.ComputeCrc32("caf\u00e8"));
     }
 
     // Job 20, as Authentication makes a server token and DataAccess encodes it.
@@ -129,6 +138,17 @@ namespace com.lordevan.Rows.Tests
       Assert.Matches("^[A-Za-z0-9]{25}$", token);
     }
 
+    // Each generator reaches the last character of its ranges.
+    [Fact]
+    public void GeneratorsReachTheEndsOfTheirRanges()
+    {
+      var generate = new UnitTesting();
+      Assert.Contains("Z", generate.GenerateRandomAlphabeticString());
+      Assert.Contains("z", generate.GenerateRandomAlphabeticString());
+      Assert.Contains("9", generate.GenerateRandomAlphanumericString());
+      Assert.Contains("9", generate.GenerateRandomEmailAddress(4096));
+    }
+
     [Theory]
     [InlineData("GenerateRandomAlphabeticString", "^[A-Za-z]{64}$")]
     [InlineData("GenerateRandomPrintableString", "^[!-~]{64}$")]
@@ -137,6 +157,24 @@ namespace com.lordevan.Rows.Tests
     {
       var text = (string)typeof(UnitTesting).GetMethod(generator, new[] { typeof(int) }).Invoke(new UnitTesting(), new object[] { 64 });
       Assert.Matches(pattern, text);
+    }
+
+    // Job 17: the stored error row names the method that threw.
+    [Fact]
+    public void ErrorLogRowNamesTheMethodThatThrew()
+    {
+      string message = "Pure job failure " + System.Guid.NewGuid().ToString("N");
+      try
+      {
+        throw new System.InvalidOperationException("boom");
+      }
+      catch (System.Exception ex)
+      {
+        new ErrorLog<PureJobsTests>().LogError(message, ex);
+      }
+
+      System.Data.DataRow row = Assert.Single(TestData.Rows("tblSYRADEXErrorLog", "ErrDesc='" + message + "'"));
+      Assert.Equal("ErrorLogRowNamesTheMethodThatThrew", row["ErrProc"]);
     }
   }
 }
