@@ -11,38 +11,51 @@ namespace com.lordevan.Rows
     public static class CaltevexOrdersMemory
     {
         private static ArrayList OrdersList;
+        private static readonly object OrdersLock = new object();
 
-        public static void AddToList(string strTrackingNumber)
+        // Returns false when the number is already held, true when this call added it.
+        public static bool AddToList(string strTrackingNumber)
         {
-            // The list is created lazily, so the other methods must allow it to be null.
-            if (OrdersList == null)
+            lock (OrdersLock)
             {
-                OrdersList = new ArrayList();
-            }
+                // The list is created lazily, so the other methods must allow it to be null.
+                if (OrdersList == null)
+                {
+                    OrdersList = new ArrayList();
+                }
 
-            // Duplicates are skipped, so one Remove always clears a number. Matching is exact and
-            // case-sensitive.
-            if (!OrdersList.Contains(strTrackingNumber))
-            {
-                OrdersList.Add(strTrackingNumber);
+                // Duplicates are skipped, so one Remove always clears a number. Matching is exact and
+                // case-sensitive.
+                if (!OrdersList.Contains(strTrackingNumber))
+                {
+                    OrdersList.Add(strTrackingNumber);
+                    return true;
+                }
+                return false;
             }
         }
 
         public static void RemoveFromList(string strTrackingNumber)
         {
-            if (OrdersList != null && OrdersList.Contains(strTrackingNumber))
+            lock (OrdersLock)
             {
-                OrdersList.Remove(strTrackingNumber);
+                if (OrdersList != null && OrdersList.Contains(strTrackingNumber))
+                {
+                    OrdersList.Remove(strTrackingNumber);
+                }
             }
         }
 
         public static bool ExistsInList(string strTrackingNumber)
         {
-            if (OrdersList != null && OrdersList.Contains(strTrackingNumber))
+            lock (OrdersLock)
             {
-                return true;
+                if (OrdersList != null && OrdersList.Contains(strTrackingNumber))
+                {
+                    return true;
+                }
+                return false;
             }
-            return false;
         }
 
     }

@@ -421,17 +421,17 @@ namespace com.lordevan.Rows
                 //Create / Update orders
                 foreach (DeliveryLeg deliveryLeg in delivery.DeliveryLeg)
                 {
+                    bool notLocked = false;     //true once this leg holds its tracking number, so only then is it removed
                     try
                     {
                         orderId = 0;
                         sendReplyParameters = new StringBuilder();
 
                         //Handling Locking
-                        bool notLocked = true;
 
                         for (int i = 0; i < 6; i++)
                         {
-                            if (CaltevexOrdersMemory.ExistsInList(deliveryLeg.CaltevexTrackingNumber))
+                            if (!CaltevexOrdersMemory.AddToList(deliveryLeg.CaltevexTrackingNumber))
                             {
                                 notLocked = false;
                                 System.Threading.Thread.Sleep(20000);
@@ -488,8 +488,6 @@ namespace com.lordevan.Rows
                             throw (new Exception("Unable to find MerchantSiteAccountNumber."));
                         }
                         
-                        CaltevexOrdersMemory.AddToList(deliveryLeg.CaltevexTrackingNumber);
-                        
                         ADODB.Recordset rsOrder;
                         rsOrder = null;
                         rsOrder = new DataAccess().DEPRECATED_FetchGenericRecordsetSP
@@ -503,6 +501,10 @@ namespace com.lordevan.Rows
                         }
                         else if (type == operationType.CREATE || type == operationType.SHIP)
                         {
+                            if (rsOrder != null)
+                            {
+                                rsOrder.Close();
+                            }
                             //Create new Order
                             orderId = _CaltevexShipDeliveryLeg(delivery, deliveryLeg, requestOrderType, loginName, loginPassword, ensCarrierAccountNumber, ensMerchantAccountNumber);//For no match of caltevex ID's and Customer Id
                         }
@@ -534,7 +536,10 @@ namespace com.lordevan.Rows
                         _ErrorLog.LogError(generalMessage, ex);
                     }
 
-                    CaltevexOrdersMemory.RemoveFromList(deliveryLeg.CaltevexTrackingNumber);
+                    if (notLocked)
+                    {
+                        CaltevexOrdersMemory.RemoveFromList(deliveryLeg.CaltevexTrackingNumber);
+                    }
                     da.SendReplyToCaltevex(sendReplyParameters.ToString());
                 }
             }
@@ -581,6 +586,7 @@ namespace com.lordevan.Rows
                     }
                     else
                     {
+                        rsOrder.Close();
                         throw (new Exception("CaltevexTrackingNumber " + activity.DeliveryActivity.CaltevexTrackingNumber + " does not exist.  Message ignored."));
                     }
 
@@ -593,6 +599,7 @@ namespace com.lordevan.Rows
                     da.SendReplyToCaltevex(sendReplyParameters.ToString());
                     results.Append(Environment.NewLine + "Transaction Successful: CaltevexTrackingNumber=" + activity.DeliveryActivity.CaltevexTrackingNumber);
                     results.Append(", SYRADEX OrderID=" + ((object)rsOrder.Fields["OrderID"].Value)?.ToString());
+                    rsOrder.Close();
                 }
             }
             catch (Exception ex)
@@ -856,10 +863,14 @@ namespace com.lordevan.Rows
             }
             catch
             {
-
+                throw;
             }
             finally
             {
+                if (rs != null)
+                {
+                    rs.Close();
+                }
                 rs = null;
                 da = null;
             }
@@ -906,6 +917,7 @@ namespace com.lordevan.Rows
 
                 if (requestOrderType == 0)
                 {
+                    rs.Close();
                     rs = null;
                     rs = da.DEPRECATED_FetchGenericRecordsetSP("spGetCustomer", "@CustID=" + custid, LockTypeEnum.adLockReadOnly, null);
                     if (rs.Fields["PreferredOrderType"].Value == DBNull.Value || rs.Fields["PreferredOrderType"].Value.ToString() == "" || Convert.ToInt64(rs.Fields["PreferredOrderType"].Value) == 0)
