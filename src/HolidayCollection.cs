@@ -11,8 +11,8 @@ namespace com.lordevan.Rows {
 		/// Deafult constructor. Populates holidays from database.
 		/// </summary>
 		public HolidayCollection() {
-			// Any database failure or missing column is swallowed and leaves the collection empty.
-			// A bad row stops loading, but rows read before it are kept.
+			// A missing column leaves the collection empty. A database failure or a bad row reaches
+			// the caller, so that no holiday is taken for a business day.
 			Recordset rs = null;
 			DataAccess dal = new DataAccess();
 
@@ -32,8 +32,6 @@ namespace com.lordevan.Rows {
 					}
 
 				}
-			} catch {
-
 			} finally {
 				if( rs != null ) {
 					rs.Close();

@@ -42,7 +42,7 @@ namespace com.lordevan.Rows
 						return item;
 					}
 				}
-				throw new InvalidPermissionException("Selected service day is unavailable");
+				throw new OrderTypeException("Selected service day is unavailable");
 			}
 		}
 	}
@@ -299,8 +299,12 @@ namespace com.lordevan.Rows
 		/// <param name="distance"></param>
 		/// <returns></returns>
 		public DateTime GetDueTimeTo(DateTime dueTimeFrom, long distance) {
-			TimeSpan tsServiceTimeStart = ServiceDays[dueTimeFrom.Date].TimeStart.TimeOfDay;
-			TimeSpan tsServiceTimeEnd = ServiceDays[dueTimeFrom.Date].TimeEnd.TimeOfDay;
+			ServiceDay svcDay = new ServiceDay();
+			foreach (ServiceDay sday in _ServiceDays) {
+				if (sday.Day == dueTimeFrom.Date.DayOfWeek) svcDay = sday;
+			}
+			TimeSpan tsServiceTimeStart = svcDay.TimeStart.TimeOfDay;
+			TimeSpan tsServiceTimeEnd = svcDay.TimeEnd.TimeOfDay;
 			string rqr = "ID=[" + this.Id.ToString() + "]; Method=[" + this._Method.ToString() + "]; " +
 					"DueTimeFrom=[" + dueTimeFrom.ToString() + "]; PickUpWithin=[" +
 					this._PickUpWithin.ToString() + "]; ServiceableTimeStart=[" + tsServiceTimeStart.ToString() +
@@ -404,7 +408,7 @@ namespace com.lordevan.Rows
 						if (day != DayOfWeek.Saturday && day != DayOfWeek.Sunday) {
 							try {
 								ServiceDay SvcDay = this._ServiceDays[dueTimeFrom.AddDays(i)];
-								return this._GetDueTimeToForOnDemandSingleDay(dueTimeFrom.AddDays(i) + SvcDay.TimeStart.TimeOfDay, distance);
+								return this._GetDueTimeToForOnDemandSingleDay(dueTimeFrom.AddDays(i).Date + SvcDay.TimeStart.TimeOfDay, distance);
 							} catch (OrderTypeException) {
 								// Try next day if this one fails
 								continue;
@@ -467,7 +471,7 @@ namespace com.lordevan.Rows
 			// look for one.
 			int iWeekend = 0;
 			for (int i = 0; i < maximumDays + iWeekend; i++) {
-				dtDueTime = dtDueTime.AddDays(1).Date + _ServiceDays[dtDueTime.AddDays(1).Date].TimeStart.TimeOfDay;
+				dtDueTime = dtDueTime.AddDays(1).Date;
 				if (weekdaysOnly) {
 					if (dtDueTime.DayOfWeek == DayOfWeek.Saturday ||
 						dtDueTime.DayOfWeek == DayOfWeek.Sunday) {
@@ -480,7 +484,8 @@ namespace com.lordevan.Rows
 					throw new OrderTypeException("Order cannot be completed within a single day and the following day (" +
 						dtDueTime.Date.ToString() + ") is not serviceable");
 				}
-				if (tsOverflow.Hours >= 24 * (maximumDays - i)) {
+				dtDueTime += _ServiceDays[dtDueTime].TimeStart.TimeOfDay;
+				if (tsOverflow.TotalHours >= 24 * (maximumDays + iWeekend - i)) {
 					throw new OrderTypeException("Selected order type does not support orders that span more than " +
 						i.ToString() + " day(s)");
 				}

@@ -988,9 +988,6 @@ namespace com.lordevan.Rows
                 ADODB.Recordset rsTaxes = null, rsTaxableItems = null;
 
                 double taxableamount = 0;
-                // This single OrderItem instance is added once per tax row, so with several tax
-                // rows the list holds the same object more than once, carrying the last row's
-                // values.
                 OrderItem taxableitem = new OrderItem();
 
                 try
@@ -1034,6 +1031,7 @@ namespace com.lordevan.Rows
                         {
                             rsTaxableItems.MoveFirst();
                             taxableamount = 0;
+                            taxableitem = new OrderItem();
                             foreach (OrderItem oItemTemp in items)
                             {
                                 rsTaxableItems.MoveFirst();
@@ -1057,6 +1055,13 @@ namespace com.lordevan.Rows
                 {
                     _ErrorLog.LogError("Unable to calculate sales tax:" + Environment.NewLine + "Item: " + taxableitem.ItemID + Environment.NewLine + "Price: " + taxableitem.Price.ToString() + Environment.NewLine + "State: " + OriginAddress.State.ToUpper() + "ToState: " + DestinationAddress.State.ToUpper(), ex);
                     throw ex;
+                }
+                finally
+                {
+                    if (rsTaxes != null)
+                        rsTaxes.Close();
+                    if (rsTaxableItems != null)
+                        rsTaxableItems.Close();
                 }
             }
             return items;
@@ -1781,6 +1786,8 @@ namespace com.lordevan.Rows
                     {
                         rsTempOrderParcels.AddNew(Type.Missing, Type.Missing); // NEW
 
+                        if (rsTempParcelIDs != null)
+                            rsTempParcelIDs.Close();
                         rsTempParcelIDs = ds.DEPRECATED_FetchGenericRecordsetSP("spGenerateOrderParcelID", "@IDout=NULL", LockTypeEnum.adLockReadOnly, Type.Missing);
                         rsTempOrderParcels.Fields["PKID"].Value = rsTempParcelIDs.Fields["ParcelID"].Value;
                         rsTempOrderParcels.Fields["OrderID"].Value = OrderId;
@@ -2196,6 +2203,7 @@ namespace com.lordevan.Rows
             catch (Exception ex)
             {
                 _ErrorLog.LogError("Unable to create order parcels.", ex);
+                throw;
             }
             if (rsOrderParcels == null)
             {
@@ -2345,9 +2353,13 @@ namespace com.lordevan.Rows
                 System.IO.Stream os = webreq.GetRequestStream();
                 os.Write(bytes, 0, bytes.Length);
                 os.Close();
-                if (new System.IO.StreamReader(webreq.GetResponse().GetResponseStream()).ReadToEnd().IndexOf("true") > -1)
+                using (System.Net.WebResponse webresp = webreq.GetResponse())
+                using (System.IO.StreamReader reader = new System.IO.StreamReader(webresp.GetResponseStream()))
                 {
-                    return true;
+                    if (reader.ReadToEnd().IndexOf("true") > -1)
+                    {
+                        return true;
+                    }
                 }
             }
             catch (Exception)
@@ -2386,7 +2398,7 @@ namespace com.lordevan.Rows
         /// rates the order. _CreateNewOrder must run first because it generates OrderId, and the
         /// drivers, items, parcels and user-data rows all stamp that id. When RemoteOrderId is
         /// positive, the remote link is inserted before the order itself. If that insert reports
-        /// false, the order is not saved, but the method still returns true.
+        /// false, the order is not saved and the failure is thrown.
         /// </summary>
         private bool _SaveOrder()
         {
@@ -2423,7 +2435,7 @@ namespace com.lordevan.Rows
                     ds.RateOrder(OrderID, "Rows", OrderType, true);
                 } else
                 {
-                    _ErrorLog.LogError("Unable to insert remote order.");
+                    throw new CxtException("Unable to insert remote order.");
                 }
                 return true;
             }
@@ -2460,6 +2472,11 @@ namespace com.lordevan.Rows
                 {
                     rsNewOrderParcels.Close();
                     rsNewOrderParcels = null;
+                }
+                if (rsNewOrderUserData != null)
+                {
+                    rsNewOrderUserData.Close();
+                    rsNewOrderUserData = null;
                 }
             }
         }

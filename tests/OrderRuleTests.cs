@@ -187,6 +187,35 @@ namespace com.lordevan.Rows.Tests
       }
     }
 
+    // Standard (taxable), 62701 -> 62704: 27.50 + fuel 2.75 + handling 3.50 + IL tax 6.25 % of 31.00; a second IL
+    // tax row (added for this test as item 92, 1 %) adds its own 0.31.
+    [Fact]
+    public void EachTaxRowAddsItsOwnTax()
+    {
+      Recordset taxes = ds.DEPRECATED_FetchGenericRecordset("tblSalesTaxRates", "*", "PKID=92", LockTypeEnum.adLockOptimistic, 0, null);
+      taxes.AddNew(Type.Missing, Type.Missing);
+      object[] values = { "PKID", 92, "State", "IL", "ItemID", 92, "TaxRate", 1.00m, "BeginDate", new DateTime(2000, 1, 1), "EndDate", new DateTime(2099, 12, 31) };
+      for (int i = 0; i < values.Length; i += 2)
+      {
+        taxes.Fields[(string)values[i]].Value = values[i + 1];
+      }
+      ds.SaveTransaction(taxes);
+      try
+      {
+        UserProfile user = TestData.SignIn();
+        DateTime ready = TestData.NextTuesday(9);
+        Order order = TestData.NewOrder(user, "1001", TestData.Address("Main Office", "62701"), TestData.Address("Oak Ave Client", "62704"),
+          ready, ready.AddHours(9), 2, 1, 1);
+        Assert.Equal(27.50 + 2.75 + 3.50 + 1.9375 + 0.31, order.GetDeliveryRate(), 6);
+      }
+      finally
+      {
+        taxes = ds.DEPRECATED_FetchGenericRecordset("tblSalesTaxRates", "*", "PKID=92", LockTypeEnum.adLockOptimistic, 0, null);
+        taxes.Delete(AffectEnum.adAffectCurrent);
+        ds.SaveTransaction(taxes);
+      }
+    }
+
     // All stored types are OnDemand, DeliverDay 0: due = from + DeliverWithin, within the day's service hours
     // (Standard: Mon-Fri 07-19, none on Sunday).
     [Fact]
@@ -196,7 +225,57 @@ namespace com.lordevan.Rows.Tests
       Assert.Equal(tuesday.AddHours(11), new OrderType(1).GetDueTimeTo(tuesday.AddHours(9), 3));
       Assert.Equal(tuesday.AddHours(13), new OrderType(2).GetDueTimeTo(tuesday.AddHours(9), 3));
       Assert.Throws<OrderTypeException>(() => new OrderType(2).GetDueTimeTo(tuesday.AddHours(16), 3));
-      Assert.Throws<InvalidPermissionException>(() => new OrderType(2).GetDueTimeTo(tuesday.AddDays(-2).AddHours(9), 3));
+      Assert.Throws<OrderTypeException>(() => new OrderType(2).GetDueTimeTo(tuesday.AddDays(-2).AddHours(9), 3));
+    }
+
+    // OnDemand types added here (on no rate chart): service 08-18 on the given days (1 Sunday .. 7 Saturday), due
+    // 4 h after the start and an hour more per mile. A week with no holiday: Tuesday 2027-03-09.
+    private OrderType OnDemandType(long id, int deliverDay, string days)
+    {
+      Recordset types = ds.DEPRECATED_FetchGenericRecordset("tblOrderTypes", "*", "OrderTypeID=" + id, LockTypeEnum.adLockOptimistic, 0, null);
+      if (types.RecordCount == 0)
+      {
+        types.AddNew(Type.Missing, Type.Missing);
+        object[] values = { "OrderTypeID", id, "Description", "On demand " + deliverDay, "BusinessLineID", (int)Methods.OnDemand,
+          "AddDeliveryTime", 3600, "AddDeliveryPer", 1, "AddDeliveryMiles", 0, "DeliverWithin", new DateTime(1900, 1, 1, 4, 0, 0),
+          "PickupWithin", new DateTime(1900, 1, 1, 10, 0, 0), "DeliverDay", deliverDay, "FleetID", 2, "ServiceTypeFilter", "2",
+          "WebServiceIgnoreTimeWindows", false, "MaxPieces", 20, "MaxWeight", 500, "DistanceLimit", 0, "Taxable", false,
+          "InetServiceHolidays", false };
+        for (int i = 0; i < values.Length; i += 2)
+        {
+          types.Fields[(string)values[i]].Value = values[i + 1];
+        }
+        for (int day = 1; day <= 7; day++)
+        {
+          types.Fields["InetServiceDay" + day].Value = days.Contains(day.ToString());
+          types.Fields["InetFrom" + day].Value = new DateTime(1900, 1, 1, 8, 0, 0);
+          types.Fields["InetTo" + day].Value = new DateTime(1900, 1, 1, 18, 0, 0);
+        }
+        ds.SaveTransaction(types);
+      }
+      return new OrderType(id);
+    }
+
+    // 93 next day, 94 weekdays (none on Tuesday), 95 next weekday (rolls over to at most the second weekday).
+    [Theory]
+    [InlineData(93, 2, "23456", 3, 9, 6, 13)]
+    [InlineData(94, 3, "2456", 1, 14, 2, 12)]
+    [InlineData(94, 3, "2456", -1, 14, 1, 12)]
+    [InlineData(95, 4, "23456", 2, 16, 6, 10)]
+    [InlineData(95, 4, "23456", 3, 9, 6, 13)]
+    public void OnDemandDueTimeSkipsDaysWithoutService(long id, int deliverDay, string days, int fromDay, int fromHour, int dueDay, int dueHour)
+    {
+      DateTime tuesday = new DateTime(2027, 3, 9);
+      Assert.Equal(tuesday.AddDays(dueDay).AddHours(dueHour), OnDemandType(id, deliverDay, days).GetDueTimeTo(tuesday.AddDays(fromDay).AddHours(fromHour), 0));
+    }
+
+    // 92 today and tomorrow: 30 miles add 30 h, more than the next day can take.
+    [Fact]
+    public void OnDemandOrderLongerThanItsDaysIsRefused()
+    {
+      DateTime tuesday = new DateTime(2027, 3, 9);
+      OrderTypeException e = Assert.Throws<OrderTypeException>(() => OnDemandType(92, 1, "23456").GetDueTimeTo(tuesday.AddHours(9), 30));
+      Assert.Contains("Selected order type does not support orders that span more than 0 day(s)", e.Message);
     }
 
     // A Distribution type (added here as type 91, on no rate chart): ordered by the 10:00 cut-off it is due at
@@ -205,6 +284,7 @@ namespace com.lordevan.Rows.Tests
     [InlineData(0, 9, 0)]
     [InlineData(0, 11, 1)]
     [InlineData(3, 11, 6)]
+    [InlineData(4, 9, 6)]
     public void DistributionDueTimeIsTheNextServiceDayAfterTheCutOff(int fromDay, int fromHour, int dueDay)
     {
       Recordset types = ds.DEPRECATED_FetchGenericRecordset("tblOrderTypes", "*", "OrderTypeID=91", LockTypeEnum.adLockOptimistic, 0, null);
@@ -243,6 +323,25 @@ namespace com.lordevan.Rows.Tests
     public void ServiceableDayFollowsServiceDaysAndHolidays(long type, string day, bool serviceable)
     {
       Assert.Equal(serviceable, new OrderType(type).IsServiceableDay(DateTime.Parse(day)));
+    }
+
+    // A holiday row that cannot be read (no OpenForBusiness) fails the check rather than passing Christmas as open.
+    [Fact]
+    public void UnreadableHolidayRowFailsTheServiceableDayCheck()
+    {
+      Recordset holiday = ds.DEPRECATED_FetchGenericRecordset("tblHolidays", "*", "HolidayDate='2025-01-01'", LockTypeEnum.adLockOptimistic, 0, null);
+      holiday.Fields["OpenForBusiness"].Value = DBNull.Value;
+      ds.SaveTransaction(holiday);
+      try
+      {
+        Assert.Throws<FormatException>(() => new OrderType(2).IsServiceableDay(DateTime.Parse("2026-12-25")));
+      }
+      finally
+      {
+        holiday = ds.DEPRECATED_FetchGenericRecordset("tblHolidays", "*", "HolidayDate='2025-01-01'", LockTypeEnum.adLockOptimistic, 0, null);
+        holiday.Fields["OpenForBusiness"].Value = 0;
+        ds.SaveTransaction(holiday);
+      }
     }
 
     // "X-", the profile's CxtId (1) as four digits, "-D", the order id; empty before the order has an id.

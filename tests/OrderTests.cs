@@ -68,6 +68,57 @@ namespace com.lordevan.Rows.Tests
       Assert.Equal(order.Parcels.Cast<Parcel>().Select(p => p.ParcelId), parcels.Values.Select(p => Convert.ToInt64(p["PKID"])));
     }
 
+    // A remote order whose link to the remote id cannot be stored (here its service address is longer than the
+    // 200 characters the link keeps) is not saved, and the caller is told so.
+    [Fact]
+    public void RemoteOrderWhoseLinkIsNotStoredIsNotPlaced()
+    {
+      DateTime ready = TestData.NextTuesday(9);
+      Order order = TestData.NewOrder(null, null, TestData.Address("Main Office", "62701"), TestData.Address("Oak Ave Client", "62704"),
+        ready, ready.AddHours(3), 0, 1, 1);
+      order.RemoteOrderId = 88002;
+      order.RemoteWebServiceUri = "http://partner.example/rows.asmx?ref=" + new string('x', 200);
+      OrderResponseRows result = order.PlaceOrderBase(TestData.UserId, TestData.Password, false, "1001", 1, false);
+
+      Assert.Null(result.OrderResponse);
+      Assert.Equal("Unable to insert remote order.", result.Errors?.Message);
+      Assert.Empty(TestData.Rows("tblOrders", "OrderID=" + order.OrderId));
+    }
+
+    private static void RenameKey(string from, string to)
+    {
+      var ds = new DataAccess();
+      ADODB.Recordset key = ds.DEPRECATED_FetchGenericRecordset("tblKeys", "*", "KeyName='" + from + "'", ADODB.LockTypeEnum.adLockOptimistic, 0, null);
+      key.Fields["KeyName"].Value = to;
+      ds.SaveTransaction(key);
+    }
+
+    // A parcel whose id cannot be generated (the store's ParcelID generator is renamed for the test) stops the
+    // order instead of saving it without the parcel.
+    [Fact]
+    public void OrderWhoseParcelIdCannotBeGeneratedIsNotPlaced()
+    {
+      DateTime ready = TestData.NextTuesday(9);
+      var parcels = new ParcelCollection();
+      parcels.Add(new Parcel("NP-1", 16, 10, 12, "Toner", 8));
+      Order order = TestData.NewOrder(null, null, TestData.Address("Main Office", "62701"), TestData.Address("Oak Ave Client", "62704"),
+        ready, ready.AddHours(3), 0, 1, 8, parcels);
+      RenameKey("ParcelID", "ParcelID-off");
+      OrderResponseRows result;
+      try
+      {
+        result = order.PlaceOrderBase(TestData.UserId, TestData.Password, false, "1001", 1, false);
+      }
+      finally
+      {
+        RenameKey("ParcelID-off", "ParcelID");
+      }
+
+      Assert.Null(result.OrderResponse);
+      Assert.NotNull(result.Errors);
+      Assert.Empty(TestData.Rows("tblOrders", "OrderID=" + order.OrderId));
+    }
+
     // Job 6. Type 2, 62701 -> 63101 Saint Louis MO: 86 miles, 22 lb, 3 pieces.
     [Fact]
     public void PriceAddsBaseWeightPieceDistanceSurchargesAndTax()
