@@ -204,9 +204,9 @@ namespace com.lordevan.Rows
             XmlNode ns_DeliveryCode = xdoc.SelectSingleNode(RELATED_PATH + "/" + "Code", namespaceManager);
             XmlNode ns_DropOffLocation = xdoc.SelectSingleNode(RELATED_PATH + "/" + "DropoffLocation", namespaceManager);
             XmlNode ns_CaltevexTrackingNumber = xdoc.SelectSingleNode(RELATED_PATH + "/" + "CaltevexTrackingNumber", namespaceManager);
-            XmlNode ns_ParticipantTrackingNumber = xdoc.SelectSingleNode(RELATED_PATH + "/" + "participantTrackingNumber", namespaceManager);
+            XmlNode ns_ParticipantTrackingNumber = xdoc.SelectSingleNode(RELATED_PATH + "/" + "ParticipantTrackingNumber", namespaceManager);
             XmlNode ns_Reason = xdoc.SelectSingleNode(RELATED_PATH + "/" + "Reason", namespaceManager);
-            XmlNode ns_ShipArtifact = xdoc.SelectSingleNode(RELATED_PATH + "/" + "ShipArtifact", namespaceManager);
+            XmlNodeList ns_ShipArtifact = xdoc.SelectNodes(RELATED_PATH + "/" + "ShipArtifact", namespaceManager);
 
             if (ns_AdditionalText != null)
             {
@@ -251,6 +251,16 @@ namespace com.lordevan.Rows
             if (ns_Reason != null)
             {
                 delvActivity.reasonField = (deliveryReason)Enum.Parse(typeof(deliveryReason), ns_Reason.InnerText);
+            }
+
+            if (ns_ShipArtifact != null && ns_ShipArtifact.Count > 0)
+            {
+                delvActivity.shipArtifactField = new artifactReference[ns_ShipArtifact.Count];
+
+                for (int i = 0; i < ns_ShipArtifact.Count; i++)
+                {
+                    delvActivity.shipArtifactField[i] = new artifactReference().Deserialize(ns_ShipArtifact[i].OuterXml, namespaceManager, ensUtil);
+                }
             }
 
             return delvActivity;

@@ -57,7 +57,9 @@ public class CaltevexTransaction {
                     new XmlSerializer(typeof(CaltevexTransaction));
                 serializer.Serialize(mem, this, caltevexSerializerNamespaces);
             }
-            catch {}
+            catch {
+                throw;
+            }
             mem.Seek(0, System.IO.SeekOrigin.Begin);
             return textReader.ReadToEnd();
         }
@@ -780,7 +782,7 @@ public class artifactReference {
             artifactReference newObject = new artifactReference();
             XmlNode xmlNode_Name = xmlDoc.SelectSingleNode(rootNodePath + "/Name", namespaceManager);
             XmlNode xmlNode_Type = xmlDoc.SelectSingleNode(rootNodePath + "/Type", namespaceManager);
-            XmlNode xmlNode_Identifier = xmlDoc.SelectSingleNode(rootNodePath + "/Identifier", namespaceManager);
+            XmlNode xmlNode_Identifier = xmlDoc.SelectSingleNode(rootNodePath + "/DocumentIdentifier", namespaceManager);
             XmlNode xmlNode_CaltevexIdentifier = xmlDoc.SelectSingleNode(rootNodePath + "/CaltevexIdentifier", namespaceManager);
             XmlNode xmlNode_Barcode = xmlDoc.SelectSingleNode(rootNodePath + "/Barcode", namespaceManager);
             
@@ -1265,6 +1267,7 @@ public class transportCharacteristics {
 			}
 			if (xmlNode_TransportType != null) {
 				newObject.TransportType = ensUtil.GetTransportTypeFromString(xmlNode_TransportType.InnerText);
+				newObject.TransportTypeSpecified = true;
 			}
             return newObject;
         }

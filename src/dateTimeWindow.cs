@@ -63,7 +63,8 @@ namespace com.lordevan.Rows
 
             if (estimateNode != null)
             {
-                newDateTimeWindow.Estimate = DateTime.Parse(estimateNode.InnerText);
+                var bias = int.Parse(((ADODB.Recordset)new DataAccess().DEPRECATED_FetchGenericRecordsetSP("spGetTZBias", null, ADODB.LockTypeEnum.adLockBatchOptimistic)).Fields["TZBias"].Value.ToString());
+                newDateTimeWindow.Estimate = DateTime.Parse(estimateNode.InnerText).ToUniversalTime().AddMinutes(bias);
             }
 
             if (windowNode != null)

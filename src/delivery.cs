@@ -343,12 +343,12 @@ namespace com.lordevan.Rows
 
             if (ns_QuotedPrice != null)
             {
-                delivery.quotedPriceField = Convert.ToDecimal(ns_QuotedPrice.InnerText);
+                delivery.quotedPriceField = Convert.ToDecimal(ns_QuotedPrice.InnerText, System.Globalization.CultureInfo.InvariantCulture);
             }
 
             if (ns_SettledPrice != null)
             {
-                delivery.settledPriceField = Convert.ToDecimal(ns_SettledPrice.InnerText);
+                delivery.settledPriceField = Convert.ToDecimal(ns_SettledPrice.InnerText, System.Globalization.CultureInfo.InvariantCulture);
             }
 
             if (ns_DeliveryLeg != null && ns_DeliveryLeg.Count > 0)
@@ -723,6 +723,7 @@ namespace com.lordevan.Rows
             if (ns_LegType != null)
             {
                 deliveryLeg.LegType = ensUtil.GetLegTypeFromString(ns_LegType.InnerText);
+                deliveryLeg.LegTypeSpecified = true;
             }
 
             if (ns_CaltevexTrackingNumber != null)
@@ -1057,9 +1058,8 @@ namespace com.lordevan.Rows
 
         void System.Xml.Serialization.IXmlSerializable.ReadXml(System.Xml.XmlReader reader)
         {
-            reader.ReadStartElement("Value");
-            this.valueField = reader.ReadContentAsString();
             this.uomField = new CaltevexUtilities().GetUnitOfMeasureFromString(reader.GetAttribute("UOM"));
+            this.valueField = reader.ReadElementContentAsString();
         }
 
         void System.Xml.Serialization.IXmlSerializable.WriteXml(System.Xml.XmlWriter writer)

@@ -111,21 +111,21 @@ namespace com.lordevan.Rows
             XmlNode latNode = doc.SelectSingleNode(basePath + "/Latitude", namespaceManager);
             XmlNode lngNode = doc.SelectSingleNode(basePath + "/Longitude", namespaceManager);
             XmlNode heightNode = doc.SelectSingleNode(basePath + "/Height", namespaceManager);
-            XmlNode systemNode = doc.SelectSingleNode(basePath + "/GPSSystem", namespaceManager);
+            XmlNode systemNode = doc.SelectSingleNode(basePath + "/@GPSSystem", namespaceManager);
 
             if (latNode != null)
             {
-                newGpsCoordinates.latitudeField = Convert.ToDecimal(latNode.InnerText);
+                newGpsCoordinates.latitudeField = Convert.ToDecimal(latNode.InnerText, System.Globalization.CultureInfo.InvariantCulture);
             }
 
             if (lngNode != null)
             {
-                newGpsCoordinates.longitudeField = Convert.ToDecimal(lngNode.InnerText);
+                newGpsCoordinates.longitudeField = Convert.ToDecimal(lngNode.InnerText, System.Globalization.CultureInfo.InvariantCulture);
             }
 
             if (heightNode != null)
             {
-                newGpsCoordinates.heightField = Convert.ToDecimal(heightNode.InnerText);
+                newGpsCoordinates.heightField = Convert.ToDecimal(heightNode.InnerText, System.Globalization.CultureInfo.InvariantCulture);
                 newGpsCoordinates.heightFieldSpecified = true;
             }
             else

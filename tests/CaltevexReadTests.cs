@@ -1,5 +1,9 @@
 using System;
+using System.Globalization;
+using System.IO;
+using System.Threading;
 using System.Xml;
+using System.Xml.Serialization;
 using Xunit;
 
 namespace com.lordevan.Rows.Tests
@@ -91,6 +95,51 @@ namespace com.lordevan.Rows.Tests
       Assert.Equal("Dayton", delivery.ContextAddress.City);
     }
 
+    [Fact]
+    public void TellKeepsParticipantNumberAndShipArtifact()
+    {
+      string xml = TestData.Example("tell.xml").Replace("<Code>",
+        "<ParticipantTrackingNumber>P-42</ParticipantTrackingNumber><ShipArtifact><Type>Manifest</Type></ShipArtifact><Code>");
+      ActivityDeliveryActivity delivery = ((Activity)new CaltevexTransaction().Deserialize(xml).Transaction[0].EnsObjects.Items[0]).DeliveryActivity;
+
+      Assert.Equal("P-42", delivery.ParticipantTrackingNumber);
+      Assert.Equal(artifactType.Manifest, Assert.Single(delivery.ShipArtifact).Type);
+    }
+
+    // A leg's bill of lading number, and a pick-up estimate on the same clock as its window.
+    [Fact]
+    public void ShipKeepsArtifactNumberAndEstimate()
+    {
+      string xml = TestData.Example("ship.xml").Replace("<PickUpTime>",
+        "<ShipArtifact><Type>BillOfLading</Type><DocumentIdentifier>BOL-77</DocumentIdentifier></ShipArtifact>" +
+        "<PickUpTime><Estimate>2024-05-01T09:30:00</Estimate>");
+      DeliveryLeg leg = ((Delivery)new CaltevexTransaction().Deserialize(xml).Transaction[0].EnsObjects.Items[0]).DeliveryLeg[0];
+
+      Assert.Equal("BOL-77", Assert.Single(leg.ShipArtifact).DocumentIdentifier);
+      Assert.InRange(leg.PickUpTime.Estimate, leg.PickUpTime.Window.DateTimeFrom, leg.PickUpTime.Window.DateTimeTo);
+    }
+
+    // XML numbers are read the same under a culture whose decimal separator is a comma.
+    [Fact]
+    public void ReadsDottedNumbersUnderAnyCulture()
+    {
+      string xml = TestData.Example("ship.xml").Replace("<PackageCount>", "<QuotedPrice>12.50</QuotedPrice><PackageCount>")
+        .Replace("<PostalCode>62704</PostalCode>", "<PostalCode>62704</PostalCode><GPSCoordinates><Latitude>39.78</Latitude><Longitude>-89.65</Longitude></GPSCoordinates>");
+      CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+      Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+      try
+      {
+        Delivery delivery = (Delivery)new CaltevexTransaction().Deserialize(xml).Transaction[0].EnsObjects.Items[0];
+        Assert.Equal(12.50m, delivery.QuotedPrice);
+        Assert.Equal(39.78m, delivery.DeliveryLeg[0].LegDestination.Party.NameAddress.GPSCoordinates.Latitude);
+        Assert.Equal(-89.65m, delivery.DeliveryLeg[0].LegDestination.Party.NameAddress.GPSCoordinates.Longitude);
+      }
+      finally
+      {
+        Thread.CurrentThread.CurrentCulture = culture;
+      }
+    }
+
     // A required element missing, or an enum text that names no member, fails the whole message.
     [Theory]
     [InlineData("DeliveryType", null, "DeliveryType")]
@@ -123,6 +172,18 @@ namespace com.lordevan.Rows.Tests
     {
       var measure = new measurementValue { UOM = unit, Value = value };
       Assert.Equal(decimal.Parse(inches), new CaltevexUtilities().ConvertMeasurementToInches(measure));
+    }
+
+    [Fact]
+    public void ReadsBackAMeasurementItWrote()
+    {
+      var serializer = new XmlSerializer(typeof(measurement));
+      var text = new StringWriter();
+      serializer.Serialize(text, new measurement { Value = new measurementValue { UOM = unitOfMeasure.Kilogram, Value = "5" } });
+      var measure = (measurement)serializer.Deserialize(new StringReader(text.ToString()));
+
+      Assert.Equal(unitOfMeasure.Kilogram, measure.Value.UOM);
+      Assert.Equal("5", measure.Value.Value);
     }
 
     [Theory]
