@@ -81,13 +81,13 @@ namespace com.lordevan.Rows
             Activity newActivity = new Activity();
 
             XmlNode headerNode = doc.SelectSingleNode(basePath + "/ActivityHeader", namespaceManager);
-            XmlNode billingNode = doc.SelectSingleNode(basePath + "/Billing", namespaceManager);
-            XmlNode carrierNode = doc.SelectSingleNode(basePath + "/Carrier", namespaceManager);
-            XmlNode deliveryNode = doc.SelectSingleNode(basePath + "/Delivery", namespaceManager);
-            XmlNode exceptionNode = doc.SelectSingleNode(basePath + "/Exception", namespaceManager);
-            XmlNode merchantNode = doc.SelectSingleNode(basePath + "/Merchant", namespaceManager);
-            XmlNode objectNode = doc.SelectSingleNode(basePath + "/Object", namespaceManager);
-            XmlNode packageNode = doc.SelectSingleNode(basePath + "/Package", namespaceManager);
+            XmlNode billingNode = doc.SelectSingleNode(basePath + "/BillingActivity", namespaceManager);
+            XmlNode carrierNode = doc.SelectSingleNode(basePath + "/CarrierActivity", namespaceManager);
+            XmlNode deliveryNode = doc.SelectSingleNode(basePath + "/DeliveryActivity", namespaceManager);
+            XmlNode exceptionNode = doc.SelectSingleNode(basePath + "/ExceptionActivity", namespaceManager);
+            XmlNode merchantNode = doc.SelectSingleNode(basePath + "/MerchantActivity", namespaceManager);
+            XmlNode objectNode = doc.SelectSingleNode(basePath + "/ObjectActivity", namespaceManager);
+            XmlNode packageNode = doc.SelectSingleNode(basePath + "/PackageActivity", namespaceManager);
 
             if (headerNode != null)
             {

@@ -81,7 +81,7 @@ public class CaltevexTransaction {
 
                 // Build the structure based on the Xml
                 xmlString = xmlDoc.SelectSingleNode("/" + ensUtil.NAMESPACE_DEFAULT + ":CaltevexTransaction/" + ensUtil.NAMESPACE_DEFAULT + ":MessageHeader", namespaceManager).OuterXml;
-                xmlNodeList = xmlDoc.SelectNodes("/" + ensUtil.NAMESPACE_DEFAULT + ":CaltevexTransaction/Transaction", namespaceManager);
+                xmlNodeList = xmlDoc.SelectNodes("/" + ensUtil.NAMESPACE_DEFAULT + ":CaltevexTransaction/" + ensUtil.NAMESPACE_DEFAULT + ":Transaction", namespaceManager);
 
                 newCaltevexTransaction.MessageHeader = new MessageHeader().Deserialize(xmlString, namespaceManager, ensUtil);
 
@@ -976,9 +976,9 @@ public class packageCharacteristics {
             }
 
             packageCharacteristics newObject = new packageCharacteristics();
-            XmlNode xmlNode_Height = xmlDoc.SelectSingleNode(rootNodePath + "/Height", namespaceManager);
-            XmlNode xmlNode_Width = xmlDoc.SelectSingleNode(rootNodePath + "/Width", namespaceManager);
-            XmlNode xmlNode_Length = xmlDoc.SelectSingleNode(rootNodePath + "/Length", namespaceManager);
+            XmlNode xmlNode_Height = xmlDoc.SelectSingleNode(rootNodePath + "/height", namespaceManager);
+            XmlNode xmlNode_Width = xmlDoc.SelectSingleNode(rootNodePath + "/width", namespaceManager);
+            XmlNode xmlNode_Length = xmlDoc.SelectSingleNode(rootNodePath + "/length", namespaceManager);
             XmlNode xmlNode_NetWeight = xmlDoc.SelectSingleNode(rootNodePath + "/netWeight", namespaceManager);
             XmlNode xmlNode_GrossWeight = xmlDoc.SelectSingleNode(rootNodePath + "/grossWeight", namespaceManager);
             
