@@ -178,21 +178,21 @@ namespace com.lordevan.Rows
             switch (measure.UOM)
             {
                 case unitOfMeasure.AirDryMetricTonne:
-                    return (Convert.ToDecimal(measure.Value)) * 2204.62262M;
+                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 2204.62262M;
                 case unitOfMeasure.Gram:
-                    return (Convert.ToDecimal(measure.Value)) / 453.59237M;
+                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) / 453.59237M;
                 case unitOfMeasure.HundredPound:
-                    return (Convert.ToDecimal(measure.Value)) * 100M;
+                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 100M;
                 case unitOfMeasure.Kilogram:
-                    return (Convert.ToDecimal(measure.Value)) * 2.20462262M;
+                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 2.20462262M;
                 case unitOfMeasure.MetricTon:
-                    return (Convert.ToDecimal(measure.Value)) * 2204.62262M;
+                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 2204.62262M;
                 case unitOfMeasure.Pound:
-                    return Convert.ToDecimal(measure.Value);
+                    return Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture);
                 case unitOfMeasure.Ton:
-                    return (Convert.ToDecimal(measure.Value)) * 2000M;
+                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 2000M;
                 default:
-                    return Convert.ToDecimal(measure.Value);
+                    return Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture);
             }
         }
 
@@ -201,47 +201,47 @@ namespace com.lordevan.Rows
             switch (measure.UOM)
             {
                 case unitOfMeasure.BoardFoot:
-                    return (Convert.ToDecimal(measure.Value)) * 12M;
+                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 12M;
                 case unitOfMeasure.Centimeter:
-                    return (Convert.ToDecimal(measure.Value)) / 2.54M;
+                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) / 2.54M;
                 case unitOfMeasure.CubicFoot:
-                    return (Convert.ToDecimal(measure.Value)) * 12M;
+                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 12M;
                 case unitOfMeasure.CubicMeter:
-                    return (Convert.ToDecimal(measure.Value)) * 39.3700787M;
+                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 39.3700787M;
                 case unitOfMeasure.Decimeter:
-                    return (Convert.ToDecimal(measure.Value)) * 3.93700787M;
+                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 3.93700787M;
                 case unitOfMeasure.Foot:
-                    return (Convert.ToDecimal(measure.Value)) * 12M;
+                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 12M;
                 case unitOfMeasure.HundredBoardFeet:
-                    return (Convert.ToDecimal(measure.Value)) * 1200M;
+                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 1200M;
                 case unitOfMeasure.HundredLinealFeet:
-                    return (Convert.ToDecimal(measure.Value)) * 1200M;
+                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 1200M;
                 case unitOfMeasure.HundredSquareFeet:
-                    return (Convert.ToDecimal(measure.Value)) * 1200M;
+                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 1200M;
                 case unitOfMeasure.Inch:
-                    return Convert.ToDecimal(measure.Value);
+                    return Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture);
                 case unitOfMeasure.LinearFoot:
-                    return (Convert.ToDecimal(measure.Value)) * 12M;
+                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 12M;
                 case unitOfMeasure.Meter:
-                    return (Convert.ToDecimal(measure.Value)) * 39.3700787M;
+                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 39.3700787M;
                 case unitOfMeasure.SquareFeet:
-                    return (Convert.ToDecimal(measure.Value)) * 12M;
+                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 12M;
                 case unitOfMeasure.SquareInch:
-                    return Convert.ToDecimal(measure.Value);
+                    return Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture);
                 case unitOfMeasure.SquareMeter:
-                    return (Convert.ToDecimal(measure.Value)) * 39.3700787M;
+                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 39.3700787M;
                 case unitOfMeasure.ThousandBoardFeet:
-                    return (Convert.ToDecimal(measure.Value)) * 12000M;
+                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 12000M;
                 case unitOfMeasure.ThousandLinealFeet:
-                    return (Convert.ToDecimal(measure.Value)) * 12000M;
+                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 12000M;
                 case unitOfMeasure.ThousandSquareCentimeters:
-                    return (Convert.ToDecimal(measure.Value)) / 2540M;
+                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) / 2540M;
                 case unitOfMeasure.ThousandSquareFeet:
-                    return (Convert.ToDecimal(measure.Value)) * 12000M;
+                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 12000M;
                 case unitOfMeasure.ThousandSquareInch:
-                    return (Convert.ToDecimal(measure.Value)) * 1000M;
+                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 1000M;
                 default:
-                    return Convert.ToDecimal(measure.Value);
+                    return Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture);
             }
         }
 

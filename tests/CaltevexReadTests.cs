@@ -133,6 +133,7 @@ namespace com.lordevan.Rows.Tests
         Assert.Equal(12.50m, delivery.QuotedPrice);
         Assert.Equal(39.78m, delivery.DeliveryLeg[0].LegDestination.Party.NameAddress.GPSCoordinates.Latitude);
         Assert.Equal(-89.65m, delivery.DeliveryLeg[0].LegDestination.Party.NameAddress.GPSCoordinates.Longitude);
+        Assert.Equal(1m, new CaltevexUtilities().ConvertMeasurementToPounds(new measurementValue { UOM = unitOfMeasure.Gram, Value = "453.59237" }));
       }
       finally
       {
