@@ -294,7 +294,7 @@ namespace com.lordevan.Rows
 
       try
       {
-        _locktypeEnum = (LockTypeEnum)(System.Convert.ToInt32(lockType));
+        _locktypeEnum = (LockTypeEnum)lockType;
       }
       catch
       {
@@ -678,9 +678,7 @@ namespace com.lordevan.Rows
         // Create object from newly aquired COM instance
         object instance = Activator.CreateInstance(t);
 
-        object i3 = Marshal.CreateWrapperOfType(instance, typeof(T));
-
-        return (T) i3;
+        return (T)Marshal.CreateWrapperOfType(instance, typeof(T));
       }
       catch (Exception ex)
       {
@@ -1451,14 +1449,14 @@ namespace com.lordevan.Rows
           ((list.Length >= (index+1)) ? list[index++] : null),
           ((list.Length >= (index+1)) ? list[index++] : null),
           ((list.Length >= (index+1)) ? list[index++] : null),
-          (string)null,
-          (string)null,
-          (string)null,
-          (string)null,
-          (string)null,
-          (string)null,
-          (string)null,
-          (string)null);
+          null,
+          null,
+          null,
+          null,
+          null,
+          null,
+          null,
+          null);
       }
       catch (Exception e)
       {
@@ -1596,11 +1594,11 @@ namespace com.lordevan.Rows
 
       try
       {
-        Recordset dt = DEPRECATED_FetchGenericRecordsetSP("SELECT TZBias FROM vw_getCXTTimeZoneBias", "", (int)LockTypeEnum.adLockReadOnly, null);
+        Recordset rst = DEPRECATED_FetchGenericRecordsetSP("SELECT TZBias FROM vw_getCXTTimeZoneBias", "", (int)LockTypeEnum.adLockReadOnly, null);
 
-        dt.MoveFirst();
+        rst.MoveFirst();
 
-        result = Convert.ToInt32( dt.Fields["TZBias"].Value ) - (int)System.TimeZone.CurrentTimeZone.GetUtcOffset(System.DateTime.Now).TotalMinutes; 
+        result = Convert.ToInt32( rst.Fields["TZBias"].Value ) - (int)System.TimeZone.CurrentTimeZone.GetUtcOffset(System.DateTime.Now).TotalMinutes; 
       }
       catch (Exception e)
       {
@@ -2141,12 +2139,12 @@ namespace com.lordevan.Rows
 
     public object GetOrderTimeWindows(int orderType, int distance, int timeOffset, DateTime readyTimeFrom, DateTime dueTimeFrom, ref string strError, string CustID)
     {
-      object ancertaintyTimeWindows = null;
+      object timeWindows = null;
       strError = "";
 
       try
       {
-        ancertaintyTimeWindows = CxtOrderTypes.FetchTimeWindows(orderType, distance, timeOffset, readyTimeFrom, dueTimeFrom, ref strError, true, true, Convert.ToInt32(CustID), DateTime.Now);
+        timeWindows = CxtOrderTypes.FetchTimeWindows(orderType, distance, timeOffset, readyTimeFrom, dueTimeFrom, ref strError, true, true, Convert.ToInt32(CustID), DateTime.Now);
       }
       catch (Exception ex)
       {
@@ -2157,12 +2155,12 @@ namespace com.lordevan.Rows
         FreeComObject(_CxtOrderTypes);
       }
 
-      if (ancertaintyTimeWindows == null && strError == "")
+      if (timeWindows == null && strError == "")
       {
         throw new Exception("Unable to calculate time windows.");
       }
 
-      return ancertaintyTimeWindows;
+      return timeWindows;
     }
 
     public bool AddInetUser(string userId, string name, string email, string phone, int custId, string password)
