@@ -701,7 +701,7 @@ namespace com.lordevan.Rows
         {
             OrderItemsCollection items = new OrderItemsCollection();
             OrderItem item;
-            ADODB.Recordset rsTemp, rsExcl;
+            ADODB.Recordset rsTemp, rsInclusions;
             ADODB.Recordset rsTax = null;
             Boolean bTaxable = false;
 
@@ -784,7 +784,6 @@ namespace com.lordevan.Rows
 
             if (CustomerInformation.SurchargeRateChart.Length > 0)
             {
-                OrderItem tempOrderItem;
                 for (int i = 0; i <= CustomerInformation.SurchargeRateChart.Length - 1; i++)
                 {
                     try
@@ -793,7 +792,7 @@ namespace com.lordevan.Rows
                         // are filtered per surcharge below by SurchargePKID. These lookups use
                         // this.OrderTypeId rather than the orderTypeId argument, so when candidate
                         // types are being tried they see whichever type is currently assigned.
-                        rsExcl = ds.DEPRECATED_FetchGenericRecordsetSP("spGetSurchargeItemInclusions", "@ChartID='" + this.CustomerInformation.SurchargeRateChart[i].ToString() + "', @OrderType='" + this.OrderTypeId.ToString() + "'", LockTypeEnum.adLockReadOnly);
+                        rsInclusions = ds.DEPRECATED_FetchGenericRecordsetSP("spGetSurchargeItemInclusions", "@ChartID='" + this.CustomerInformation.SurchargeRateChart[i].ToString() + "', @OrderType='" + this.OrderTypeId.ToString() + "'", LockTypeEnum.adLockReadOnly);
                     }
                     catch (Exception ex)
                     {
@@ -846,16 +845,15 @@ namespace com.lordevan.Rows
                                 decimal itemRateVal = (decimal)rsTemp.Fields["rate"].Value;
                                 Func<AddressEntry, string> zoneFn = (AddressEntry address) =>
                                 {
-                                    return ((cxtbll._cxtFetch)oFetch).FetchZones(address.Zip, address.Plus4, cxtbll.cxtDetailLevel.EssentialZones, LockTypeEnum.adLockBatchOptimistic, address.Address, address.Latitude, address.Longitude).Fields[zoneSet].Value.ToString();
+                                    return oFetch.FetchZones(address.Zip, address.Plus4, cxtbll.cxtDetailLevel.EssentialZones, LockTypeEnum.adLockBatchOptimistic, address.Address, address.Latitude, address.Longitude).Fields[zoneSet].Value.ToString();
                                 };
 
                                 string originZone = zoneFn(this.OriginAddress);
                                 string destZone = zoneFn(this.DestinationAddress);
 
                                 Object lookupRet = null;
-                                cxtbll.cxtOrder ls = iOrder;
                                 bool isPercentLookup = isPercent;
-                                lookupRet = ls.AdvancedSurchargeLookup(
+                                lookupRet = iOrder.AdvancedSurchargeLookup(
                                     ref originZone,
                                     ref destZone,
                                     ref multiPK,
@@ -887,24 +885,24 @@ namespace com.lordevan.Rows
                                 // in the list yet add nothing, so the order of the charts and rows
                                 // changes the result.
                                 double itemPrice = 0;
-                                rsExcl.Filter = "SurchargePKID=" + rsTemp.Fields["PKID"].Value.ToString();
+                                rsInclusions.Filter = "SurchargePKID=" + rsTemp.Fields["PKID"].Value.ToString();
 
-                                if (rsExcl.RecordCount > 0)
+                                if (rsInclusions.RecordCount > 0)
                                 {
-                                    rsExcl.MoveFirst();
+                                    rsInclusions.MoveFirst();
                                 }
 
-                                while (!rsExcl.BOF && !rsExcl.EOF)
+                                while (!rsInclusions.BOF && !rsInclusions.EOF)
                                 {
-                                    foreach(OrderItem oDTItem in items)
+                                    foreach(OrderItem listedItem in items)
                                     {
-                                        if(oDTItem.ItemID.ToString() == rsExcl.Fields["ItemID"].Value.ToString())
+                                        if(listedItem.ItemID.ToString() == rsInclusions.Fields["ItemID"].Value.ToString())
                                         {
-                                            itemPrice += Convert.ToDouble(oDTItem.Price);
+                                            itemPrice += listedItem.Price;
                                             break;
                                         }
                                     }
-                                    rsExcl.MoveNext();
+                                    rsInclusions.MoveNext();
                                 }
                                 newItem.Price = (itemRate / 100) * itemPrice;
                             }
@@ -916,13 +914,13 @@ namespace com.lordevan.Rows
                             // item is dropped too.
                             bool exists = false;
                             OrderItem matchItem = new OrderItem();
-                            foreach (OrderItem iItemTemp in items)
+                            foreach (OrderItem existingItem in items)
                             {
-                                if (iItemTemp.ItemID.ToString() == newItem.ItemID.ToString())
+                                if (existingItem.ItemID.ToString() == newItem.ItemID.ToString())
                                 {
                                     exists = true;
-                                    matchItem = iItemTemp;
-                                    items.Remove(iItemTemp);
+                                    matchItem = existingItem;
+                                    items.Remove(existingItem);
                                     break;
                                 }
                             }
@@ -966,10 +964,10 @@ namespace com.lordevan.Rows
                     }
                     finally
                     {
-                        if (rsExcl != null)
+                        if (rsInclusions != null)
                         {
-                            rsExcl.Close();
-                            rsExcl = null;
+                            rsInclusions.Close();
+                            rsInclusions = null;
                         }
                         if (rsTemp != null)
                         {
@@ -1093,13 +1091,13 @@ namespace com.lordevan.Rows
             distanceCharge = _GetDistanceCharge(orderTypeId, this.Distance);
 
             var calcItems = _CalculateSurcharges(orderTypeId, baseRate, weightCharge, piecesCharge, distanceCharge);
-            foreach (OrderItem i in calcItems)
+            foreach (OrderItem calcItem in calcItems)
             {
-                if (i.ItemID != ((int)CalculationItemType.BaseRate).ToString() &&
-                    i.ItemID != ((int)CalculationItemType.WeightCharge).ToString() &&
-                    i.ItemID != ((int)CalculationItemType.PieceCharge).ToString() &&
-                    i.ItemID != ((int)CalculationItemType.DistanceCharge).ToString()) {
-                    surchargeCharge += i.Price;
+                if (calcItem.ItemID != ((int)CalculationItemType.BaseRate).ToString() &&
+                    calcItem.ItemID != ((int)CalculationItemType.WeightCharge).ToString() &&
+                    calcItem.ItemID != ((int)CalculationItemType.PieceCharge).ToString() &&
+                    calcItem.ItemID != ((int)CalculationItemType.DistanceCharge).ToString()) {
+                    surchargeCharge += calcItem.Price;
                 }
             }
             
@@ -1240,8 +1238,7 @@ namespace com.lordevan.Rows
         private double _GetItemRate(double orderTypeId, Int32 itemId, Int64 itemQuantity)
         {
             object sResult;
-            double dRate = 0;
-            decimal adjustment = new decimal(0, 0, 0, false, 1);
+            decimal adjustment = 0.0m;
             if(this.CustomerInformation.AdjustItems)
             {
                 adjustment = this.CustomerInformation.RateAdjustment;
@@ -1268,9 +1265,7 @@ namespace com.lordevan.Rows
                 throw new Exception("Error adding Item " + itemId.ToString() + ".  " + sResult.ToString()); 
             }
 
-            dRate = System.Math.Round(Convert.ToDouble(((object[])sResult)[0].ToString()), 2);
-
-            return dRate;
+            return System.Math.Round(Convert.ToDouble(((object[])sResult)[0].ToString()), 2);
         }
 
         private double _GetPieceCharge(Int64 quantity)
@@ -1386,9 +1381,8 @@ namespace com.lordevan.Rows
                 }
                 else
                 {
-                    string plainPassword = password;
                     UserProfile uP = new UserProfile();
-                    finalPassword = plainPassword;
+                    finalPassword = password;
                     uP.RequestServerToken(userId);
                 }
 
@@ -1427,7 +1421,6 @@ namespace com.lordevan.Rows
                 // throws, and the outer catch turns that into an error response.
                 Int64 iOrderOffsetMinutes = Convert.ToInt64(ConfigurationManager.AppSettings["OrderOffsetMinutes"] ?? "0");
 
-                long iOrderType;
                 DateTime dPossibleDueTimeTo = DateTime.MinValue;
                 DateTime dPossibleReadyTimeTo = DateTime.MinValue;
                 DateTime ReadyTimeFromAtStart = ReadyTimeFrom;
@@ -1448,7 +1441,7 @@ namespace com.lordevan.Rows
                 {
                     // This starting cost works as "no candidate yet". Any real rate below it
                     // replaces it.
-                    double tempCost = 9.99999999e+008;
+                    double bestCost = 999999999;
                     Int64 bestOrderType = 0;
                     string bestOrderTypeName = "";
                     bool sizeCheck = true;
@@ -1457,8 +1450,8 @@ namespace com.lordevan.Rows
                     // example, with DueTimeTo at 17:00 and an offset of 30, any type due by 17:30
                     // qualifies. Types that miss the deadline but are due within one more day are
                     // collected as alternatives for the error text.
-                    var maxDateTime = DueTimeTo.AddMinutes((long)iOrderOffsetMinutes);
-                    var possibleRequestedOrder = maxDateTime.AddDays(1);
+                    var maxDateTime = DueTimeTo.AddMinutes(iOrderOffsetMinutes);
+                    var alternativeDeadline = maxDateTime.AddDays(1);
 
                     rsOrderType = ds.DEPRECATED_FetchGenericRecordsetSP("spGetRowsInetOrderTypes", "@ChartID=" + CustomerInformation.RateChart.ToString(), LockTypeEnum.adLockReadOnly);
                     
@@ -1510,10 +1503,10 @@ namespace com.lordevan.Rows
                                         // A rating failure for one candidate is logged and that
                                         // candidate is skipped, so one bad type cannot stop the
                                         // search.
-                                        double tempCostX = GetDeliveryRate(OrderTypeId);
-                                        if (tempCostX < tempCost)
+                                        double candidateCost = GetDeliveryRate(OrderTypeId);
+                                        if (candidateCost < bestCost)
                                         {
-                                            tempCost = tempCostX;
+                                            bestCost = candidateCost;
                                             bestOrderType = OrderTypeId;
                                             bestOrderTypeName = OrderTypeName;
                                             dPossibleReadyTimeTo = tempReadyTimeTo;
@@ -1527,7 +1520,7 @@ namespace com.lordevan.Rows
                                 }
                                 else
                                 {
-                                    if (tempDueTimeTo <= possibleRequestedOrder)
+                                    if (tempDueTimeTo <= alternativeDeadline)
                                     {
                                         arrTimeChecks.Add(OrderTypeName + " can deliver this order by: " + tempDueTimeTo.ToString());
                                     }
@@ -1563,18 +1556,18 @@ namespace com.lordevan.Rows
                     {
                         // The alternatives are appended with <br /> separators, so callers are
                         // expected to show this message as HTML.
-                        ErrorMessage inner = new ErrorMessage(ex.Message);
+                        ErrorMessage error = new ErrorMessage(ex.Message);
 
-                        inner.InnerError = new ErrorMessage(ex.StackTrace);
+                        error.InnerError = new ErrorMessage(ex.StackTrace);
                         if (arrTimeChecks.Count > 0)
                         {
-                            inner.Message += " <br />Alternatives:";
-                            foreach (string expMsgs in arrTimeChecks)
+                            error.Message += " <br />Alternatives:";
+                            foreach (string alternative in arrTimeChecks)
                             {
-                                inner.Message += "<br /> " + expMsgs;
+                                error.Message += "<br /> " + alternative;
                             }
                         }
-                        retVal.Errors = inner;
+                        retVal.Errors = error;
                     }
                 }
                 else // Specific order type provided.
@@ -1605,8 +1598,8 @@ namespace com.lordevan.Rows
                         // them. Passing alwaysCheckTimeWindows forces the check either way.
                         if (!bIgnoreTimeWindows || alwaysCheckTimeWindows)
                         {
-                            var maxDateTime = DueTimeTo.AddMinutes((long)iOrderOffsetMinutes);
-                            var possibleRequestedOrder = maxDateTime.AddDays(1);
+                            var maxDateTime = DueTimeTo.AddMinutes(iOrderOffsetMinutes);
+                            var alternativeDeadline = maxDateTime.AddDays(1);
                             
                             string tempErrors = "";
                             object timeWindows = ds.GetOrderTimeWindows(Convert.ToInt32(OrderTypeId), Distance, 0, ReadyTimeFrom, DueTimeFrom, ref tempErrors, CustomerInformation.CustomerId);
@@ -1801,9 +1794,9 @@ namespace com.lordevan.Rows
                     rsTempOrderParcels.Fields["CustomerReference2"].Value = util.Truncate(rP.CustomerReference2, rsTempOrderParcels.Fields["CustomerReference2"].DefinedSize);
                     // Dimensions above 32767 are stored as 0 rather than overflowing the column. A
                     // negative ParcelType is stored as NULL.
-                    rsTempOrderParcels.Fields["ParcelHeight"].Value = (rP.Height > 32767) ? 0 : rP.Height;
-                    rsTempOrderParcels.Fields["ParcelLength"].Value = (rP.Length > 32767) ? 0 : rP.Length;
-                    rsTempOrderParcels.Fields["ParcelWidth"].Value = (rP.Width > 32767) ? 0 : rP.Width;
+                    rsTempOrderParcels.Fields["ParcelHeight"].Value = (rP.Height > Int16.MaxValue) ? 0 : rP.Height;
+                    rsTempOrderParcels.Fields["ParcelLength"].Value = (rP.Length > Int16.MaxValue) ? 0 : rP.Length;
+                    rsTempOrderParcels.Fields["ParcelWidth"].Value = (rP.Width > Int16.MaxValue) ? 0 : rP.Width;
                     rsTempOrderParcels.Fields["Weight"].Value = rP.Weight;
                     rsTempOrderParcels.Fields["Reference"].Value = util.Truncate(rP.Reference, rsTempOrderParcels.Fields["Reference"].DefinedSize);
 
@@ -1851,7 +1844,7 @@ namespace com.lordevan.Rows
         /// </summary>
         private ADODB.Recordset _CreateNewRecord()
         {
-            var rsTemp = default(ADODB.Recordset);
+            ADODB.Recordset rsTemp = null;
             try
             {
                 _OrderId = ds.GenerateOrderId(User.SafeUserName);
@@ -1922,7 +1915,7 @@ namespace com.lordevan.Rows
             string createdBy = "ROWS";
             string originAddressPoint = OriginAddress.GetInternetAddressPoint();
             string destAddressPoint = DestinationAddress.GetInternetAddressPoint();
-            var fields = new string[][]
+            return new string[][]
             {
                 new string[]{"Status", "1"},
                 new string[]{"OrderID", this.OrderId.ToString() },
@@ -1998,8 +1991,6 @@ namespace com.lordevan.Rows
                 new string[]{"CaltevexQuotedPrice", this.CaltevexQuotedPrice.ToString()},
                 new string[]{"CaltevexSettledPrice", this.CaltevexSettledPrice.ToString()},
             };
-
-            return fields;
         }
 
         /// <summary>
@@ -2180,10 +2171,10 @@ namespace com.lordevan.Rows
                             rsOrderParcels.Fields["CustomerReference2"].Value = rP.CustomerReference2;
                             rsOrderParcels.Fields["Reference"].Value = rP.Reference;
                             rsOrderParcels.Fields["Weight"].Value = rP.Weight;
-                            rsOrderParcels.Fields["ParcelLength"].Value = (rP.Length > 32767) ? 0 : rP.Length;
-                            rsOrderParcels.Fields["ParcelWidth"].Value = (rP.Width > 32767) ? 0 : rP.Width;
-                            rsOrderParcels.Fields["ParcelHeight"].Value = (rP.Height > 32767) ? 0 : rP.Height;
-                            if (Convert.ToInt32(rP.ParcelType) < 0)
+                            rsOrderParcels.Fields["ParcelLength"].Value = (rP.Length > Int16.MaxValue) ? 0 : rP.Length;
+                            rsOrderParcels.Fields["ParcelWidth"].Value = (rP.Width > Int16.MaxValue) ? 0 : rP.Width;
+                            rsOrderParcels.Fields["ParcelHeight"].Value = (rP.Height > Int16.MaxValue) ? 0 : rP.Height;
+                            if (rP.ParcelType < 0)
                             {
                                 rsOrderParcels.Fields["ParcelType"].Value = DBNull.Value;
                             }
@@ -2276,7 +2267,7 @@ namespace com.lordevan.Rows
                 rsItems = ds.DEPRECATED_FetchGenericRecordsetSP("spGetOrderItems", "-1", LockTypeEnum.adLockOptimistic);
                 foreach (OrderItem orderItem in _CalculateSurcharges())
                 {
-                    total += System.Convert.ToDouble(orderItem.Price);
+                    total += orderItem.Price;
                     rsItems.AddNew(Type.Missing, Type.Missing);
                     rsItems.Fields["OrderItemID"].Value = ds.GeneratePrimaryKey(User.SafeUserName);
                     rsItems.Fields["OrderID"].Value = this.OrderId;
@@ -2302,11 +2293,11 @@ namespace com.lordevan.Rows
         {
             string key = util.Sha1Hash(this.OrderId.ToString() + this.RemoteOrderId.ToString());
 
-            string preOrder = "<soap:Envelope xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\">";
+            string soapEnvelope = "<soap:Envelope xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\">";
             string soapBody = "  <soap:Body>";
             string soapBodyInner = "    <UpdateRowsOrderStatus xmlns=\"http://www.lordevan.com/webservices\">";
-            string postData =
-              preOrder + soapBody + soapBodyInner +
+            return
+              soapEnvelope + soapBody + soapBodyInner +
               "      <orderId>" + this.RemoteOrderId.ToString() + "      </orderId>" +
               "      <statusType>CONFIRMED</statusType>" +
               "      <key>" + key + "</key>" +
@@ -2316,7 +2307,6 @@ namespace com.lordevan.Rows
               "    </UpdateRowsOrderStatus>" +
               "  </soap:Body>" +
               "</soap:Envelope>";
-            return postData;
         }
 
         /// <summary>
@@ -2411,8 +2401,8 @@ namespace com.lordevan.Rows
             rsNewOrder = _CreateNewOrder();
             // OrderID and OrderType are read back from the new row so that RateOrder receives the
             // values as stored, after AddValueToRecordSet's conversions.
-            Decimal OrderID = System.Convert.ToDecimal(rsNewOrder.Fields["OrderID"].Value.ToString());
-            Int32 OrderType = System.Convert.ToInt32(rsNewOrder.Fields["OrderType"].Value);
+            Decimal savedOrderId = System.Convert.ToDecimal(rsNewOrder.Fields["OrderID"].Value.ToString());
+            Int32 savedOrderType = System.Convert.ToInt32(rsNewOrder.Fields["OrderType"].Value);
 
             rsNewDrivers = _CreateEmptyOrderDrivers();
             rsNewItems = _CreateNewSurcharges();
@@ -2422,17 +2412,17 @@ namespace com.lordevan.Rows
             rsNewOrderUserData = _CreateNewOrderUserData(OrderId);
             try
             {
-                bool storedIpRemoteOrder = true;
+                bool storedRemoteOrder = true;
 
                 if (RemoteOrderId > 0)
                 {
-                    storedIpRemoteOrder = ds.InsertRemoteOrder(this.OrderId.ToString(), this.RemoteOrderId.ToString(), RemoteEmailAddress?? "", RemoteWebServiceUri?? "");
+                    storedRemoteOrder = ds.InsertRemoteOrder(this.OrderId.ToString(), this.RemoteOrderId.ToString(), RemoteEmailAddress?? "", RemoteWebServiceUri?? "");
                 }
 
-                if (storedIpRemoteOrder)
+                if (storedRemoteOrder)
                 {
                     ds.SaveOrder(rsNewOrder, rsNewDrivers, rsNewItems, true, rsNewOrderParcels, rsNewOrderUserData);
-                    ds.RateOrder(OrderID, "Rows", OrderType, true);
+                    ds.RateOrder(savedOrderId, "Rows", savedOrderType, true);
                 } else
                 {
                     throw new CxtException("Unable to insert remote order.");
