@@ -178,19 +178,19 @@ namespace com.lordevan.Rows
             switch (measure.UOM)
             {
                 case unitOfMeasure.AirDryMetricTonne:
-                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 2204.62262M;
+                    return Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture) * 2204.62262M;
                 case unitOfMeasure.Gram:
-                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) / 453.59237M;
+                    return Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture) / 453.59237M;
                 case unitOfMeasure.HundredPound:
-                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 100M;
+                    return Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture) * 100M;
                 case unitOfMeasure.Kilogram:
-                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 2.20462262M;
+                    return Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture) * 2.20462262M;
                 case unitOfMeasure.MetricTon:
-                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 2204.62262M;
+                    return Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture) * 2204.62262M;
                 case unitOfMeasure.Pound:
                     return Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture);
                 case unitOfMeasure.Ton:
-                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 2000M;
+                    return Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture) * 2000M;
                 default:
                     return Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture);
             }
@@ -201,45 +201,45 @@ namespace com.lordevan.Rows
             switch (measure.UOM)
             {
                 case unitOfMeasure.BoardFoot:
-                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 12M;
+                    return Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture) * 12M;
                 case unitOfMeasure.Centimeter:
-                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) / 2.54M;
+                    return Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture) / 2.54M;
                 case unitOfMeasure.CubicFoot:
-                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 12M;
+                    return Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture) * 12M;
                 case unitOfMeasure.CubicMeter:
-                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 39.3700787M;
+                    return Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture) * 39.3700787M;
                 case unitOfMeasure.Decimeter:
-                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 3.93700787M;
+                    return Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture) * 3.93700787M;
                 case unitOfMeasure.Foot:
-                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 12M;
+                    return Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture) * 12M;
                 case unitOfMeasure.HundredBoardFeet:
-                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 1200M;
+                    return Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture) * 1200M;
                 case unitOfMeasure.HundredLinealFeet:
-                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 1200M;
+                    return Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture) * 1200M;
                 case unitOfMeasure.HundredSquareFeet:
-                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 1200M;
+                    return Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture) * 1200M;
                 case unitOfMeasure.Inch:
                     return Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture);
                 case unitOfMeasure.LinearFoot:
-                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 12M;
+                    return Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture) * 12M;
                 case unitOfMeasure.Meter:
-                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 39.3700787M;
+                    return Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture) * 39.3700787M;
                 case unitOfMeasure.SquareFeet:
-                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 12M;
+                    return Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture) * 12M;
                 case unitOfMeasure.SquareInch:
                     return Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture);
                 case unitOfMeasure.SquareMeter:
-                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 39.3700787M;
+                    return Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture) * 39.3700787M;
                 case unitOfMeasure.ThousandBoardFeet:
-                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 12000M;
+                    return Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture) * 12000M;
                 case unitOfMeasure.ThousandLinealFeet:
-                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 12000M;
+                    return Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture) * 12000M;
                 case unitOfMeasure.ThousandSquareCentimeters:
-                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) / 2540M;
+                    return Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture) / 2540M;
                 case unitOfMeasure.ThousandSquareFeet:
-                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 12000M;
+                    return Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture) * 12000M;
                 case unitOfMeasure.ThousandSquareInch:
-                    return (Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture)) * 1000M;
+                    return Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture) * 1000M;
                 default:
                     return Convert.ToDecimal(measure.Value, System.Globalization.CultureInfo.InvariantCulture);
             }
@@ -414,14 +414,12 @@ namespace com.lordevan.Rows
             {
                 double orderId = 0;
                 StringBuilder sendReplyParameters = new StringBuilder();
-                long requestOrderType = 0;
-
-                requestOrderType = da.LookupOrderTypeTranslation(delivery.DeliveryType);
+                long requestOrderType = da.LookupOrderTypeTranslation(delivery.DeliveryType);
 
                 //Create / Update orders
                 foreach (DeliveryLeg deliveryLeg in delivery.DeliveryLeg)
                 {
-                    bool notLocked = false;     //true once this leg holds its tracking number, so only then is it removed
+                    bool lockAcquired = false;     //true once this leg holds its tracking number, so only then is it removed
                     try
                     {
                         orderId = 0;
@@ -433,19 +431,19 @@ namespace com.lordevan.Rows
                         {
                             if (!CaltevexOrdersMemory.AddToList(deliveryLeg.CaltevexTrackingNumber))
                             {
-                                notLocked = false;
+                                lockAcquired = false;
                                 System.Threading.Thread.Sleep(20000);
                             }
                             else
                             {
-                                notLocked = true;
+                                lockAcquired = true;
                                 break;
                             }
                         }
 
-                        if (!notLocked)
+                        if (!lockAcquired)
                         {
-                            throw (new Exception("CaltevexTrackingNumber " + deliveryLeg.CaltevexTrackingNumber + " is already being processed.  Message ignored."));
+                            throw new Exception("CaltevexTrackingNumber " + deliveryLeg.CaltevexTrackingNumber + " is already being processed.  Message ignored.");
                         }
                         string ensCarrierAccountNumber = "";
                         string ensMerchantAccountNumber = "";
@@ -481,16 +479,14 @@ namespace com.lordevan.Rows
 
                         if (ensCarrierAccountNumber == "")
                         {
-                            throw (new Exception("Unable to find CarrierAccountNumber."));
+                            throw new Exception("Unable to find CarrierAccountNumber.");
                         }
                         if (ensMerchantAccountNumber == "")
                         {
-                            throw (new Exception("Unable to find MerchantSiteAccountNumber."));
+                            throw new Exception("Unable to find MerchantSiteAccountNumber.");
                         }
                         
-                        ADODB.Recordset rsOrder;
-                        rsOrder = null;
-                        rsOrder = new DataAccess().DEPRECATED_FetchGenericRecordsetSP
+                        ADODB.Recordset rsOrder = new DataAccess().DEPRECATED_FetchGenericRecordsetSP
                             ("spGetCaltevexDeliveryLeg", "@caltevexTrackingNumber='" + _EscapeSqlString(deliveryLeg.CaltevexTrackingNumber) + "',@caltevexCourierID='" + _EscapeSqlString(ensCarrierAccountNumber) + "',@caltevexMerchantID='" + _EscapeSqlString(ensMerchantAccountNumber) + "'", 
                             ADODB.LockTypeEnum.adLockReadOnly, Type.Missing);
 
@@ -510,7 +506,7 @@ namespace com.lordevan.Rows
                         }
                         else
                         {
-                            throw (new Exception("CaltevexTrackingNumber " + deliveryLeg.CaltevexTrackingNumber + " does not exist.  Message ignored."));
+                            throw new Exception("CaltevexTrackingNumber " + deliveryLeg.CaltevexTrackingNumber + " does not exist.  Message ignored.");
                         }
                         sendReplyParameters.Append("@orderId=" + orderId.ToString());
                         sendReplyParameters.Append(", @TrackingNumber='" + _EscapeSqlString(deliveryLeg.CaltevexTrackingNumber) + "'");
@@ -536,7 +532,7 @@ namespace com.lordevan.Rows
                         _ErrorLog.LogError(generalMessage, ex);
                     }
 
-                    if (notLocked)
+                    if (lockAcquired)
                     {
                         CaltevexOrdersMemory.RemoveFromList(deliveryLeg.CaltevexTrackingNumber);
                     }
@@ -574,8 +570,7 @@ namespace com.lordevan.Rows
                 //Create / Update orders
                 if (activity.DeliveryActivity.DeliveryCode == deliveryCode.CANCELLED)
                 {
-                    ADODB.Recordset rsOrder = null;
-                    rsOrder = da.DEPRECATED_FetchGenericRecordsetSP
+                    ADODB.Recordset rsOrder = da.DEPRECATED_FetchGenericRecordsetSP
                         ("spGetCaltevexOrderByTrackingNumber", "@CaltevexTrackingNumber='" + _EscapeSqlString(activity.DeliveryActivity.CaltevexTrackingNumber) + "'",
                         ADODB.LockTypeEnum.adLockOptimistic, Type.Missing);
 
@@ -587,18 +582,18 @@ namespace com.lordevan.Rows
                     else
                     {
                         rsOrder.Close();
-                        throw (new Exception("CaltevexTrackingNumber " + activity.DeliveryActivity.CaltevexTrackingNumber + " does not exist.  Message ignored."));
+                        throw new Exception("CaltevexTrackingNumber " + activity.DeliveryActivity.CaltevexTrackingNumber + " does not exist.  Message ignored.");
                     }
 
                     StringBuilder sendReplyParameters = new StringBuilder();
-                    sendReplyParameters.Append("@orderId=" + ((object)rsOrder.Fields["OrderID"].Value)?.ToString());
+                    sendReplyParameters.Append("@orderId=" + rsOrder.Fields["OrderID"].Value?.ToString());
                     sendReplyParameters.Append(", @TrackingNumber='" + _EscapeSqlString(activity.DeliveryActivity.CaltevexTrackingNumber) + "'");
                     sendReplyParameters.Append(", @Code='ACCEPTED'");
                     sendReplyParameters.Append(", @RequestNumber='" + _EscapeSqlString(requestNumber) + "'");
                     sendReplyParameters.Append(", @RequestDate='" + requestDate.ToString() + "'");
                     da.SendReplyToCaltevex(sendReplyParameters.ToString());
                     results.Append(Environment.NewLine + "Transaction Successful: CaltevexTrackingNumber=" + activity.DeliveryActivity.CaltevexTrackingNumber);
-                    results.Append(", SYRADEX OrderID=" + ((object)rsOrder.Fields["OrderID"].Value)?.ToString());
+                    results.Append(", SYRADEX OrderID=" + rsOrder.Fields["OrderID"].Value?.ToString());
                     rsOrder.Close();
                 }
             }
@@ -625,35 +620,30 @@ namespace com.lordevan.Rows
         private double _CaltevexUpdateDeliveryLeg(Delivery delivery, DeliveryLeg leg, long requestOrderType, string loginName, string loginPassword, ADODB.Recordset rsOrder)
         {
             Order order = null;
-            Utilities u = new Utilities();
-            DataAccess d = new DataAccess();
+            DataAccess da = new DataAccess();
 
             try
             {
                 UserProfile profile = new UserProfile();
-                string encryptedPassword = loginPassword;
 
                 profile.RequestServerToken(loginName);
-                string pass = encryptedPassword;
 
-                UserProfile m = new UserProfile(loginName, pass);
+                UserProfile authenticatedUser = new UserProfile(loginName, loginPassword);
 
                 if (rsOrder != null)
                 {
                     if (rsOrder.RecordCount > 0)
                     {
-                        order = d.GetOrderByRecordSet(rsOrder);
+                        order = da.GetOrderByRecordSet(rsOrder);
 
                         if (leg.LegOrigin != null)
                         {
-                            AddressEntry addr = this.GetAddressEntryFromCaltevexParty(leg.LegOrigin.Party);
-                            order.OriginAddress = addr;
+                            order.OriginAddress = this.GetAddressEntryFromCaltevexParty(leg.LegOrigin.Party);
                             order.OriginAddress.OriginComments = leg.LegOrigin.Remarks ?? "";
                         }
                         if (leg.LegDestination != null)
                         {
-                            AddressEntry addr = this.GetAddressEntryFromCaltevexParty(leg.LegDestination.Party);
-                            order.DestinationAddress = addr;
+                            order.DestinationAddress = this.GetAddressEntryFromCaltevexParty(leg.LegDestination.Party);
                             order.DestinationAddress.DestinationComments = leg.LegDestination.Remarks ?? "";
                         }
                         if (leg.PickUpTime != null)
@@ -734,8 +724,7 @@ namespace com.lordevan.Rows
                             {
                                 try
                                 {
-                                    Parcel parcel = this.GetParcelFromCaltevexPackage(package);
-                                    parcels.Add(parcel);
+                                    parcels.Add(this.GetParcelFromCaltevexPackage(package));
                                 }
                                 catch { }
                             }
@@ -912,7 +901,7 @@ namespace com.lordevan.Rows
                 }
                 else
                 {
-                    throw (new Exception("Unable to find customer with the following Identifiers:" + Environment.NewLine + "CourierID=" + carrierAccountNumber + Environment.NewLine + "MerchantID=" + merchantAccountNumber));
+                    throw new Exception("Unable to find customer with the following Identifiers:" + Environment.NewLine + "CourierID=" + carrierAccountNumber + Environment.NewLine + "MerchantID=" + merchantAccountNumber);
                 }
 
                 if (requestOrderType == 0)
@@ -922,7 +911,7 @@ namespace com.lordevan.Rows
                     rs = da.DEPRECATED_FetchGenericRecordsetSP("spGetCustomer", "@CustID=" + custid, LockTypeEnum.adLockReadOnly, null);
                     if (rs.Fields["PreferredOrderType"].Value == DBNull.Value || rs.Fields["PreferredOrderType"].Value.ToString() == "" || Convert.ToInt64(rs.Fields["PreferredOrderType"].Value) == 0)
                     {
-                        throw (new Exception("Unable to find default order type for customer " + custid));
+                        throw new Exception("Unable to find default order type for customer " + custid);
                     }
 
                     requestOrderType = Convert.ToInt64(rs.Fields["PreferredOrderType"].Value);
@@ -1025,8 +1014,7 @@ namespace com.lordevan.Rows
                     {
                         try
                         {
-                            Parcel parcel = this.GetParcelFromCaltevexPackage(package);
-                            order.Parcels.Add(parcel);
+                            order.Parcels.Add(this.GetParcelFromCaltevexPackage(package));
                         }
                         catch { }
                     }

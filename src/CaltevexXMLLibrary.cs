@@ -73,7 +73,6 @@ public class CaltevexTransaction {
                 xmlDoc = ensUtil.GetXmlDocument(xml);
 
                 string xmlString = "";
-                string thisXML = "";
                 XmlNodeList xmlNodeList;
 
                 // Build the namespace resolver
@@ -88,8 +87,7 @@ public class CaltevexTransaction {
                 if (xmlNodeList != null && xmlNodeList.Count > 0) {
                     newCaltevexTransaction.Transaction = new CaltevexTransactionTransaction[xmlNodeList.Count];
                     for (int i = 0; i < xmlNodeList.Count; i++) {
-                        thisXML = xmlNodeList[i].OuterXml;
-                        newCaltevexTransaction.Transaction[i] = new CaltevexTransactionTransaction().Deserialize(thisXML, namespaceManager, ensUtil);
+                        newCaltevexTransaction.Transaction[i] = new CaltevexTransactionTransaction().Deserialize(xmlNodeList[i].OuterXml, namespaceManager, ensUtil);
                     }
                 }
                 
@@ -782,7 +780,7 @@ public class artifactReference {
             artifactReference newObject = new artifactReference();
             XmlNode xmlNode_Name = xmlDoc.SelectSingleNode(rootNodePath + "/Name", namespaceManager);
             XmlNode xmlNode_Type = xmlDoc.SelectSingleNode(rootNodePath + "/Type", namespaceManager);
-            XmlNode xmlNode_Identifier = xmlDoc.SelectSingleNode(rootNodePath + "/DocumentIdentifier", namespaceManager);
+            XmlNode xmlNode_DocumentIdentifier = xmlDoc.SelectSingleNode(rootNodePath + "/DocumentIdentifier", namespaceManager);
             XmlNode xmlNode_CaltevexIdentifier = xmlDoc.SelectSingleNode(rootNodePath + "/CaltevexIdentifier", namespaceManager);
             XmlNode xmlNode_Barcode = xmlDoc.SelectSingleNode(rootNodePath + "/Barcode", namespaceManager);
             
@@ -792,8 +790,8 @@ public class artifactReference {
             if (xmlNode_Type != null) {
                 newObject.Type = ensUtil.GetArtifactTypeFromString(xmlNode_Type.InnerText);
             }
-            if (xmlNode_Identifier != null) {
-                newObject.DocumentIdentifier = xmlNode_Identifier.InnerText;
+            if (xmlNode_DocumentIdentifier != null) {
+                newObject.DocumentIdentifier = xmlNode_DocumentIdentifier.InnerText;
             }
             if (xmlNode_CaltevexIdentifier != null) {
                 newObject.CaltevexIdentifier = xmlNode_CaltevexIdentifier.InnerText;

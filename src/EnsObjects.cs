@@ -82,7 +82,7 @@ namespace com.lordevan.Rows
             if (activityNodes != null && activityNodes.Count > 0)
             {
                 arrayEnd = newObject.itemsField.Length;
-                Array.Resize(ref newObject.itemsField, newObject.itemsField.Length + (activityNodes.Count));
+                Array.Resize(ref newObject.itemsField, newObject.itemsField.Length + activityNodes.Count);
 
                 for (int i = 0; i < activityNodes.Count; i++)
                 {
@@ -95,7 +95,7 @@ namespace com.lordevan.Rows
             if (deliveryNodes != null && deliveryNodes.Count > 0)
             {
                 arrayEnd = newObject.itemsField.Length;
-                Array.Resize(ref newObject.itemsField, newObject.itemsField.Length + (deliveryNodes.Count));
+                Array.Resize(ref newObject.itemsField, newObject.itemsField.Length + deliveryNodes.Count);
 
                 for (int i = 0; i < deliveryNodes.Count; i++)
                 {
@@ -108,7 +108,7 @@ namespace com.lordevan.Rows
             if (deliveryLegNodes != null && deliveryLegNodes.Count > 0)
             {
                 arrayEnd = newObject.itemsField.Length;
-                Array.Resize(ref newObject.itemsField, newObject.itemsField.Length + (deliveryLegNodes.Count));
+                Array.Resize(ref newObject.itemsField, newObject.itemsField.Length + deliveryLegNodes.Count);
 
                 for (int i = 0; i < deliveryLegNodes.Count; i++)
                 {
@@ -121,7 +121,7 @@ namespace com.lordevan.Rows
             if (packageNodes != null && packageNodes.Count > 0)
             {
                 arrayEnd = newObject.itemsField.Length;
-                Array.Resize(ref newObject.itemsField, newObject.itemsField.Length + (packageNodes.Count));
+                Array.Resize(ref newObject.itemsField, newObject.itemsField.Length + packageNodes.Count);
 
                 for (int i = 0; i < packageNodes.Count; i++)
                 {
