@@ -13,7 +13,7 @@ namespace com.lordevan.Rows
 
         private ActivityActivityHeader activityHeaderField;
 
-        private ActivityDeliveryActivity DeliveryActivityField;
+        private ActivityDeliveryActivity deliveryActivityField;
 
         private object itemField;
 
@@ -33,11 +33,11 @@ namespace com.lordevan.Rows
         {
             get
             {
-                return this.DeliveryActivityField;
+                return this.deliveryActivityField;
             }
             set
             {
-                this.DeliveryActivityField = value;
+                this.deliveryActivityField = value;
             }
         }
 
@@ -97,7 +97,7 @@ namespace com.lordevan.Rows
             #region "Delivery"
             if (billingNode == null && carrierNode == null && deliveryNode != null)
             {
-                newActivity.DeliveryActivityField = new ActivityDeliveryActivity().Deserialize(deliveryNode.OuterXml, namespaceManager, ensUtil);
+                newActivity.deliveryActivityField = new ActivityDeliveryActivity().Deserialize(deliveryNode.OuterXml, namespaceManager, ensUtil);
             }
             #endregion
 

@@ -183,11 +183,11 @@ namespace com.lordevan.Rows
         public ActivityDeliveryActivity Deserialize(string xml, System.Xml.XmlNamespaceManager namespaceManager, CaltevexUtilities ensUtil)
         {
             XmlDocument xdoc = null;
-            string RELATED_PATH = "/";
+            string basePath = "/";
             try
             {
                 xdoc = ensUtil.GetXmlDocument(xml);
-                RELATED_PATH = "/" + xdoc.DocumentElement.Name;
+                basePath = "/" + xdoc.DocumentElement.Name;
             }
             catch (Exception)
             {
@@ -196,17 +196,17 @@ namespace com.lordevan.Rows
 
             ActivityDeliveryActivity delvActivity = new ActivityDeliveryActivity();
 
-            XmlNode ns_AdditionalText = xdoc.SelectSingleNode(RELATED_PATH + "/" + "AdditionalText", namespaceManager);
-            XmlNode ns_Attachment = xdoc.SelectSingleNode(RELATED_PATH + "/" + "Attachment", namespaceManager);
-            XmlNode ns_CarrierCode = xdoc.SelectSingleNode(RELATED_PATH + "/" + "CarrierCode", namespaceManager);
-            XmlNode ns_Context = xdoc.SelectSingleNode(RELATED_PATH + "/" + "Context", namespaceManager);
-            XmlNode ns_ContextAddress = xdoc.SelectSingleNode(RELATED_PATH + "/" + "ContextAddress", namespaceManager);
-            XmlNode ns_DeliveryCode = xdoc.SelectSingleNode(RELATED_PATH + "/" + "Code", namespaceManager);
-            XmlNode ns_DropOffLocation = xdoc.SelectSingleNode(RELATED_PATH + "/" + "DropoffLocation", namespaceManager);
-            XmlNode ns_CaltevexTrackingNumber = xdoc.SelectSingleNode(RELATED_PATH + "/" + "CaltevexTrackingNumber", namespaceManager);
-            XmlNode ns_ParticipantTrackingNumber = xdoc.SelectSingleNode(RELATED_PATH + "/" + "ParticipantTrackingNumber", namespaceManager);
-            XmlNode ns_Reason = xdoc.SelectSingleNode(RELATED_PATH + "/" + "Reason", namespaceManager);
-            XmlNodeList ns_ShipArtifact = xdoc.SelectNodes(RELATED_PATH + "/" + "ShipArtifact", namespaceManager);
+            XmlNode ns_AdditionalText = xdoc.SelectSingleNode(basePath + "/AdditionalText", namespaceManager);
+            XmlNode ns_Attachment = xdoc.SelectSingleNode(basePath + "/Attachment", namespaceManager);
+            XmlNode ns_CarrierCode = xdoc.SelectSingleNode(basePath + "/CarrierCode", namespaceManager);
+            XmlNode ns_Context = xdoc.SelectSingleNode(basePath + "/Context", namespaceManager);
+            XmlNode ns_ContextAddress = xdoc.SelectSingleNode(basePath + "/ContextAddress", namespaceManager);
+            XmlNode ns_DeliveryCode = xdoc.SelectSingleNode(basePath + "/Code", namespaceManager);
+            XmlNode ns_DropOffLocation = xdoc.SelectSingleNode(basePath + "/DropoffLocation", namespaceManager);
+            XmlNode ns_CaltevexTrackingNumber = xdoc.SelectSingleNode(basePath + "/CaltevexTrackingNumber", namespaceManager);
+            XmlNode ns_ParticipantTrackingNumber = xdoc.SelectSingleNode(basePath + "/ParticipantTrackingNumber", namespaceManager);
+            XmlNode ns_Reason = xdoc.SelectSingleNode(basePath + "/Reason", namespaceManager);
+            XmlNodeList ns_ShipArtifact = xdoc.SelectNodes(basePath + "/ShipArtifact", namespaceManager);
 
             if (ns_AdditionalText != null)
             {

@@ -69,16 +69,16 @@ namespace com.lordevan.Rows
             XmlNode dateTimeToNode = doc.SelectSingleNode(basePath + "/DateTimeTo", namespaceManager);
 
             DataAccess da = new DataAccess();
-            var bias = int.Parse(((ADODB.Recordset)da.DEPRECATED_FetchGenericRecordsetSP("spGetTZBias", null, ADODB.LockTypeEnum.adLockBatchOptimistic)).Fields["TZBias"].Value.ToString());
+            var bias = int.Parse(da.DEPRECATED_FetchGenericRecordsetSP("spGetTZBias", null, ADODB.LockTypeEnum.adLockBatchOptimistic).Fields["TZBias"].Value.ToString());
 
             if (dateTimeFromNode != null)
             {
-                newDateTimeRange.DateTimeFrom = (DateTime.Parse(dateTimeFromNode.InnerText)).ToUniversalTime().AddMinutes(bias);
+                newDateTimeRange.DateTimeFrom = DateTime.Parse(dateTimeFromNode.InnerText).ToUniversalTime().AddMinutes(bias);
             }
 
             if (dateTimeToNode != null)
             {
-                newDateTimeRange.DateTimeTo = (DateTime.Parse(dateTimeToNode.InnerText)).ToUniversalTime().AddMinutes(bias);
+                newDateTimeRange.DateTimeTo = DateTime.Parse(dateTimeToNode.InnerText).ToUniversalTime().AddMinutes(bias);
             }
 
             return newDateTimeRange;

@@ -63,14 +63,13 @@ namespace com.lordevan.Rows
 
             if (estimateNode != null)
             {
-                var bias = int.Parse(((ADODB.Recordset)new DataAccess().DEPRECATED_FetchGenericRecordsetSP("spGetTZBias", null, ADODB.LockTypeEnum.adLockBatchOptimistic)).Fields["TZBias"].Value.ToString());
+                var bias = int.Parse(new DataAccess().DEPRECATED_FetchGenericRecordsetSP("spGetTZBias", null, ADODB.LockTypeEnum.adLockBatchOptimistic).Fields["TZBias"].Value.ToString());
                 newDateTimeWindow.Estimate = DateTime.Parse(estimateNode.InnerText).ToUniversalTime().AddMinutes(bias);
             }
 
             if (windowNode != null)
             {
-                dateTimeRange newWindow = new dateTimeRange();
-                newDateTimeWindow.Window = newWindow.Deserialize(windowNode.OuterXml, namespaceManager, ensUtil);
+                newDateTimeWindow.Window = new dateTimeRange().Deserialize(windowNode.OuterXml, namespaceManager, ensUtil);
             }
 
             return newDateTimeWindow;

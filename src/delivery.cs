@@ -242,11 +242,11 @@ namespace com.lordevan.Rows
         public Delivery Deserialize(string xml, XmlNamespaceManager namespaceManager, CaltevexUtilities ensUtil)
         {
             XmlDocument xdoc = null;
-            string RELATED_PATH = "/";
+            string basePath = "/";
             try
             {
                 xdoc = ensUtil.GetXmlDocument(xml);
-                RELATED_PATH = "/" + xdoc.DocumentElement.Name;
+                basePath = "/" + xdoc.DocumentElement.Name;
             }
             catch (Exception)
             {
@@ -255,22 +255,22 @@ namespace com.lordevan.Rows
 
             Delivery delivery = new Delivery();
 
-            XmlNode ns_CaltevexIdentifier = xdoc.SelectSingleNode(RELATED_PATH + "/" + "CaltevexIdentifier", namespaceManager);
-            XmlNode ns_DeliveryType = xdoc.SelectSingleNode(RELATED_PATH + "/" + "DeliveryType", namespaceManager);
-            XmlNode ns_SpecialOrder = xdoc.SelectSingleNode(RELATED_PATH + "/" + "SpecialOrder", namespaceManager);
-            XmlNode ns_CaltevexTrackingNumber = xdoc.SelectSingleNode(RELATED_PATH + "/" + "CaltevexTrackingNumber", namespaceManager);
-            XmlNode ns_ServiceTypeId = xdoc.SelectSingleNode(RELATED_PATH + "/" + "ServiceTypeId", namespaceManager);
-            XmlNode ns_DeliveryInstructions = xdoc.SelectSingleNode(RELATED_PATH + "/" + "DeliveryInstructions", namespaceManager);
-            XmlNode ns_ShipDate = xdoc.SelectSingleNode(RELATED_PATH + "/" + "ShipDate", namespaceManager);
-            XmlNodeList ns_SenderParty = xdoc.SelectNodes(RELATED_PATH + "/" + "SenderParty", namespaceManager);
-            XmlNode ns_SenderTrackingNumber = xdoc.SelectSingleNode(RELATED_PATH + "/" + "SenderTrackingNumber", namespaceManager);
-            XmlNode ns_PackageCount = xdoc.SelectSingleNode(RELATED_PATH + "/" + "PackageCount", namespaceManager);
-            XmlNode ns_TotalWeight = xdoc.SelectSingleNode(RELATED_PATH + "/" + "TotalWeight", namespaceManager);
-            XmlNode ns_TotalVolume = xdoc.SelectSingleNode(RELATED_PATH + "/" + "TotalVolume", namespaceManager);
-            XmlNode ns_QuotedPrice = xdoc.SelectSingleNode(RELATED_PATH + "/" + "QuotedPrice", namespaceManager);
-            XmlNode ns_SettledPrice = xdoc.SelectSingleNode(RELATED_PATH + "/" + "SettledPrice", namespaceManager);
+            XmlNode ns_CaltevexIdentifier = xdoc.SelectSingleNode(basePath + "/CaltevexIdentifier", namespaceManager);
+            XmlNode ns_DeliveryType = xdoc.SelectSingleNode(basePath + "/DeliveryType", namespaceManager);
+            XmlNode ns_SpecialOrder = xdoc.SelectSingleNode(basePath + "/SpecialOrder", namespaceManager);
+            XmlNode ns_CaltevexTrackingNumber = xdoc.SelectSingleNode(basePath + "/CaltevexTrackingNumber", namespaceManager);
+            XmlNode ns_ServiceTypeId = xdoc.SelectSingleNode(basePath + "/ServiceTypeId", namespaceManager);
+            XmlNode ns_DeliveryInstructions = xdoc.SelectSingleNode(basePath + "/DeliveryInstructions", namespaceManager);
+            XmlNode ns_ShipDate = xdoc.SelectSingleNode(basePath + "/ShipDate", namespaceManager);
+            XmlNodeList ns_SenderParty = xdoc.SelectNodes(basePath + "/SenderParty", namespaceManager);
+            XmlNode ns_SenderTrackingNumber = xdoc.SelectSingleNode(basePath + "/SenderTrackingNumber", namespaceManager);
+            XmlNode ns_PackageCount = xdoc.SelectSingleNode(basePath + "/PackageCount", namespaceManager);
+            XmlNode ns_TotalWeight = xdoc.SelectSingleNode(basePath + "/TotalWeight", namespaceManager);
+            XmlNode ns_TotalVolume = xdoc.SelectSingleNode(basePath + "/TotalVolume", namespaceManager);
+            XmlNode ns_QuotedPrice = xdoc.SelectSingleNode(basePath + "/QuotedPrice", namespaceManager);
+            XmlNode ns_SettledPrice = xdoc.SelectSingleNode(basePath + "/SettledPrice", namespaceManager);
 
-            XmlNodeList ns_DeliveryLeg = xdoc.SelectNodes(RELATED_PATH + string.Format("/{0}:DeliveryLeg", ensUtil.NAMESPACE_DELIVERY), namespaceManager);
+            XmlNodeList ns_DeliveryLeg = xdoc.SelectNodes(basePath + string.Format("/{0}:DeliveryLeg", ensUtil.NAMESPACE_DELIVERY), namespaceManager);
 
             if (ns_CaltevexIdentifier != null)
             {
@@ -646,11 +646,11 @@ namespace com.lordevan.Rows
         public DeliveryLeg Deserialize(string xml, XmlNamespaceManager namespaceManager, CaltevexUtilities ensUtil)
         {
             XmlDocument xdoc = null;
-            string RELATED_PATH = "/";
+            string basePath = "/";
             try
             {
                 xdoc = ensUtil.GetXmlDocument(xml);
-                RELATED_PATH = "/" + xdoc.DocumentElement.Name;
+                basePath = "/" + xdoc.DocumentElement.Name;
             }
             catch (Exception)
             {
@@ -659,24 +659,24 @@ namespace com.lordevan.Rows
 
             DeliveryLeg deliveryLeg = new DeliveryLeg();
 
-            XmlNode ns_CaltevexIdentifier = xdoc.SelectSingleNode(RELATED_PATH + "/" + "CaltevexIdentifier", namespaceManager);
-            XmlNode ns_DeliveryCaltevexIdentifier = xdoc.SelectSingleNode(RELATED_PATH + "/" + "DeliveryCaltevexIdentifier", namespaceManager);
-            XmlNode ns_LegOrigin = xdoc.SelectSingleNode(RELATED_PATH + "/" + "LegOrigin", namespaceManager);
-            XmlNode ns_LegDestination = xdoc.SelectSingleNode(RELATED_PATH + "/" + "LegDestination", namespaceManager);
-            XmlNode ns_LegCarrier = xdoc.SelectSingleNode(RELATED_PATH + "/" + "LegCarrier", namespaceManager);
-            XmlNode ns_LegBillingParty = xdoc.SelectSingleNode(RELATED_PATH + "/" + "LegBillingParty", namespaceManager);
-            XmlNode ns_LegType = xdoc.SelectSingleNode(RELATED_PATH + "/" + "LegType", namespaceManager);
-            XmlNode ns_CaltevexTrackingNumber = xdoc.SelectSingleNode(RELATED_PATH + "/" + "CaltevexTrackingNumber", namespaceManager);
-            XmlNodeList ns_ShipArtifact = xdoc.SelectNodes(RELATED_PATH + "/" + "ShipArtifact", namespaceManager);
-            XmlNode ns_PickUpTime = xdoc.SelectSingleNode(RELATED_PATH + "/" + "PickUpTime", namespaceManager);
-            XmlNode ns_DeliveryTime = xdoc.SelectSingleNode(RELATED_PATH + "/" + "DeliveryTime", namespaceManager);
-            XmlNode ns_Distance = xdoc.SelectSingleNode(RELATED_PATH + "/" + "Distance", namespaceManager);
-            XmlNode ns_SignatureRequired = xdoc.SelectSingleNode(RELATED_PATH + "/" + "SignatureRequired", namespaceManager);
-            XmlNode ns_DeliveryInstructions = xdoc.SelectSingleNode(RELATED_PATH + "/" + "DeliveryInstructions", namespaceManager);
-            XmlNode ns_TransportCharacteristics = xdoc.SelectSingleNode(RELATED_PATH + "/" + "TransportCharacteristics", namespaceManager);
-            XmlNodeList ns_Service = xdoc.SelectNodes(RELATED_PATH + "/" + "Service", namespaceManager);
+            XmlNode ns_CaltevexIdentifier = xdoc.SelectSingleNode(basePath + "/CaltevexIdentifier", namespaceManager);
+            XmlNode ns_DeliveryCaltevexIdentifier = xdoc.SelectSingleNode(basePath + "/DeliveryCaltevexIdentifier", namespaceManager);
+            XmlNode ns_LegOrigin = xdoc.SelectSingleNode(basePath + "/LegOrigin", namespaceManager);
+            XmlNode ns_LegDestination = xdoc.SelectSingleNode(basePath + "/LegDestination", namespaceManager);
+            XmlNode ns_LegCarrier = xdoc.SelectSingleNode(basePath + "/LegCarrier", namespaceManager);
+            XmlNode ns_LegBillingParty = xdoc.SelectSingleNode(basePath + "/LegBillingParty", namespaceManager);
+            XmlNode ns_LegType = xdoc.SelectSingleNode(basePath + "/LegType", namespaceManager);
+            XmlNode ns_CaltevexTrackingNumber = xdoc.SelectSingleNode(basePath + "/CaltevexTrackingNumber", namespaceManager);
+            XmlNodeList ns_ShipArtifact = xdoc.SelectNodes(basePath + "/ShipArtifact", namespaceManager);
+            XmlNode ns_PickUpTime = xdoc.SelectSingleNode(basePath + "/PickUpTime", namespaceManager);
+            XmlNode ns_DeliveryTime = xdoc.SelectSingleNode(basePath + "/DeliveryTime", namespaceManager);
+            XmlNode ns_Distance = xdoc.SelectSingleNode(basePath + "/Distance", namespaceManager);
+            XmlNode ns_SignatureRequired = xdoc.SelectSingleNode(basePath + "/SignatureRequired", namespaceManager);
+            XmlNode ns_DeliveryInstructions = xdoc.SelectSingleNode(basePath + "/DeliveryInstructions", namespaceManager);
+            XmlNode ns_TransportCharacteristics = xdoc.SelectSingleNode(basePath + "/TransportCharacteristics", namespaceManager);
+            XmlNodeList ns_Service = xdoc.SelectNodes(basePath + "/Service", namespaceManager);
 
-            XmlNodeList ns_Package = xdoc.SelectNodes(RELATED_PATH + string.Format("/{0}:Package", ensUtil.NAMESPACE_DELIVERY), namespaceManager);
+            XmlNodeList ns_Package = xdoc.SelectNodes(basePath + string.Format("/{0}:Package", ensUtil.NAMESPACE_DELIVERY), namespaceManager);
 
             if (ns_CaltevexIdentifier != null)
             {
@@ -921,11 +921,11 @@ namespace com.lordevan.Rows
         public Package Deserialize(string xml, XmlNamespaceManager namespaceManager, CaltevexUtilities ensUtil)
         {
             XmlDocument xdoc = null;
-            string RELATED_PATH = "/";
+            string basePath = "/";
             try
             {
                 xdoc = ensUtil.GetXmlDocument(xml);
-                RELATED_PATH = "/" + xdoc.DocumentElement.Name;
+                basePath = "/" + xdoc.DocumentElement.Name;
             }
             catch (Exception)
             {
@@ -934,13 +934,13 @@ namespace com.lordevan.Rows
 
             Package package = new Package();
 
-            XmlNode ns_CaltevexIdentifier = xdoc.SelectSingleNode(RELATED_PATH + "/" + "CaltevexIdentifier", namespaceManager);
-            XmlNode ns_DeliveryLegCaltevexIdentifier = xdoc.SelectSingleNode(RELATED_PATH + "/" + "DeliveryLegCaltevexIdentifier", namespaceManager);
-            XmlNodeList ns_PackageIdentifier = xdoc.SelectNodes(RELATED_PATH + "/" + "PackageIdentifier", namespaceManager);
-            XmlNode ns_ProductDescription = xdoc.SelectSingleNode(RELATED_PATH + "/" + "ProductDescription", namespaceManager);
-            XmlNode ns_PackageCharacteristics = xdoc.SelectSingleNode(RELATED_PATH + "/" + "PackageCharacteristics", namespaceManager);
-            XmlNode ns_Quantity = xdoc.SelectSingleNode(RELATED_PATH + "/" + "Quantity", namespaceManager);
-            XmlNode ns_ProductName = xdoc.SelectSingleNode(RELATED_PATH + "/" + "ProductName", namespaceManager);
+            XmlNode ns_CaltevexIdentifier = xdoc.SelectSingleNode(basePath + "/CaltevexIdentifier", namespaceManager);
+            XmlNode ns_DeliveryLegCaltevexIdentifier = xdoc.SelectSingleNode(basePath + "/DeliveryLegCaltevexIdentifier", namespaceManager);
+            XmlNodeList ns_PackageIdentifier = xdoc.SelectNodes(basePath + "/PackageIdentifier", namespaceManager);
+            XmlNode ns_ProductDescription = xdoc.SelectSingleNode(basePath + "/ProductDescription", namespaceManager);
+            XmlNode ns_PackageCharacteristics = xdoc.SelectSingleNode(basePath + "/PackageCharacteristics", namespaceManager);
+            XmlNode ns_Quantity = xdoc.SelectSingleNode(basePath + "/Quantity", namespaceManager);
+            XmlNode ns_ProductName = xdoc.SelectSingleNode(basePath + "/ProductName", namespaceManager);
 
             if (ns_CaltevexIdentifier != null)
             {

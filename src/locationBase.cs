@@ -19,7 +19,7 @@ namespace com.lordevan.Rows {
 		/// </param>
 		/// <param name="namespaceManager">
 		/// The XML namespace manager to use for navigating the XML string.
-		/// Use objects.CreateDefaultNSManager().
+		/// Use CaltevexUtilities.GetCaltevexNamespaceManager().
 		/// </param>
 		/// <returns>
 		/// An object of type T, or throws an exception.
@@ -44,11 +44,11 @@ namespace com.lordevan.Rows {
 			T retObject = new T();
 			// Unprefixed XPath names match only elements in no namespace. Party and Remarks are
 			// each optional; a missing node leaves that member at its default.
-			XmlNode nNode_a = doc.SelectSingleNode(prefix + "/Party", namespaceManager);
-			XmlNode nNode_b = doc.SelectSingleNode(prefix + "/Remarks", namespaceManager);
+			XmlNode partyNode = doc.SelectSingleNode(prefix + "/Party", namespaceManager);
+			XmlNode remarksNode = doc.SelectSingleNode(prefix + "/Remarks", namespaceManager);
 
-			if( nNode_a != null ) retObject.Party = new party().Deserialize(nNode_a.OuterXml, namespaceManager, ensUtil);
-			if( nNode_b != null ) retObject.Remarks = nNode_b.InnerText;
+			if( partyNode != null ) retObject.Party = new party().Deserialize(partyNode.OuterXml, namespaceManager, ensUtil);
+			if( remarksNode != null ) retObject.Remarks = remarksNode.InnerText;
 
 			return retObject;
 		}
