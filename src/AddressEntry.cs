@@ -404,10 +404,10 @@ namespace com.lordevan.Rows
                     result = ds.DEPRECATED_FetchGenericRecordsetSP( "spRowsGetInetAddressPoints",
                         "@UserID='" + EscapeSql( user.UserName ) + "',@Name='" + name + "'" );
                 }
-                catch( Exception ex1 )
+                catch( Exception ex )
                 {
-                    _ErrorLog.LogError( "Unable to retrieve address points for Internet user: " + user.UserName + ".", ex1 );
-                    throw ex1;
+                    _ErrorLog.LogError( "Unable to retrieve address points for Internet user: " + user.UserName + ".", ex );
+                    throw ex;
                 }
 
                 addressDT = ds.RecordSetToDataTable( result );

@@ -79,8 +79,7 @@ public class Authentication
 
     private string GenerateServerToken()
     {
-        UnitTesting u = new UnitTesting();
-        return u.GenerateRandomAlphanumericString(25);
+        return new UnitTesting().GenerateRandomAlphanumericString(25);
     }
 
     public bool Authenticate(string userName, string password)
@@ -185,17 +184,17 @@ public class Authentication
             return "[no hashed pw]";
         }
 
-        string HashedPassword = userDT.Rows[0]["Password"].ToString();
+        string password = userDT.Rows[0]["Password"].ToString();
 
         // A hosted login, or a user without a password, signs in with the server token it is handed
-        if (isHostedLogin || String.IsNullOrEmpty(HashedPassword))
+        if (isHostedLogin || String.IsNullOrEmpty(password))
         {
-            HashedPassword = ServerToken;
+            password = ServerToken;
         }
 
         try
         {
-            sp.EncodeNoChanges(Crypto.ScryptHash(HashedPassword));
+            sp.EncodeNoChanges(Crypto.ScryptHash(password));
         }
         catch (UnvalidatedInputException x)
         {
@@ -203,7 +202,7 @@ public class Authentication
         }
 
 
-        if (util.IsStringEmpty(userName.ToString()) || util.IsStringEmpty(sp.ToString()) || util.IsStringEmpty(ServerToken))
+        if (util.IsStringEmpty(userName) || util.IsStringEmpty(sp.ToString()) || util.IsStringEmpty(ServerToken))
         {
             throw new CxtException("Unable to read in required user information");
         }
@@ -267,8 +266,8 @@ public class Authentication
             return "[no hashed pw]";
         }
 
-        string HashedPassword = userDT.Rows[0]["HashedPassword"].ToString();
-        if (string.IsNullOrEmpty(HashedPassword))
+        string hashedPassword = userDT.Rows[0]["HashedPassword"].ToString();
+        if (string.IsNullOrEmpty(hashedPassword))
         {
             throw new CxtException("Unable to encode HashedPassword", new Exception());
         }
@@ -291,7 +290,7 @@ public class Authentication
 
         try
         {
-            sp.EncodeHashedPassword(HashedPassword);
+            sp.EncodeHashedPassword(hashedPassword);
         }
         catch (UnvalidatedInputException x)
         {
@@ -303,7 +302,7 @@ public class Authentication
             ds.DEPRECATED_FetchGenericRecordsetSP("spCreateInetSession", "@UserID='"
                 + su.ToString()
                 + "', @CustID='" + sc.ToString()
-                + "', @HashedPassword='" + HashedPassword
+                + "', @HashedPassword='" + hashedPassword
                 + "', @ServerToken='" + ServerToken + "'"
                 + ", @AuthenticationToken='" + Crypto.createToken() + "'");
         }

@@ -180,7 +180,7 @@ namespace com.lordevan.Rows {
 
 						// GetValue(null) reads only static fields. Instance fields throw, and the
 						// catch leaves that Field with a name but no value.
-						out_ret.Append(prefix + "        <FieldValue>" + ( ( field.GetValue(null) ?? "NULL" ).ToString() ) + "</FieldValue>" + Environment.NewLine);
+						out_ret.Append(prefix + "        <FieldValue>" + ( field.GetValue(null) ?? "NULL" ).ToString() + "</FieldValue>" + Environment.NewLine);
 					} catch {
 					}
 
@@ -249,9 +249,9 @@ namespace com.lordevan.Rows {
 					// the file name is null, and ErrModule stays empty.
 					err_line = trace.GetFrame(0).GetFileLineNumber().ToString();
 					err_mod = trace.GetFrame(0).GetFileName();
-					string[] temp = ( err_mod ?? "" ).Split('\\');
+					string[] pathParts = ( err_mod ?? "" ).Split('\\');
 					// Keeps only the file name. For example, "C:\src\Order.cs" becomes "Order.cs".
-					if( temp.Length > 0 ) err_mod = temp[temp.Length - 1]; else err_mod = "";
+					if( pathParts.Length > 0 ) err_mod = pathParts[pathParts.Length - 1]; else err_mod = "";
 					err_proc = trace.GetFrame(0).GetMethod().Name;
 				} catch {
 				} finally {

@@ -141,7 +141,7 @@ namespace com.lordevan.Rows
 
 		[XmlIgnore()]
 		public HolidayCollection Holidays {
-			get { return (new DispatchConfiguration()).Holidays; }
+			get { return new DispatchConfiguration().Holidays; }
 		}
 
 		//Constructors	
@@ -305,24 +305,24 @@ namespace com.lordevan.Rows
 			}
 			TimeSpan tsServiceTimeStart = svcDay.TimeStart.TimeOfDay;
 			TimeSpan tsServiceTimeEnd = svcDay.TimeEnd.TimeOfDay;
-			string rqr = "ID=[" + this.Id.ToString() + "]; Method=[" + this._Method.ToString() + "]; " +
+			string requestDetails = "ID=[" + this.Id.ToString() + "]; Method=[" + this._Method.ToString() + "]; " +
 					"DueTimeFrom=[" + dueTimeFrom.ToString() + "]; PickUpWithin=[" +
 					this._PickUpWithin.ToString() + "]; ServiceableTimeStart=[" + tsServiceTimeStart.ToString() +
 					"]; ServiceableTimeEnd=[" + tsServiceTimeEnd.ToString() + "]";
 			try {
 				DateTime dtReturn = DateTime.Now;
 				switch (this._Method) {
-					case (Methods.Scheduled):
-					case (Methods.Distribution):
+					case Methods.Scheduled:
+					case Methods.Distribution:
 						dtReturn = this._GetDueTimeToDistribution(dueTimeFrom, distance);
 						break;
-					case (Methods.OnDemand):
+					case Methods.OnDemand:
 						dtReturn = this._GetDueTimeToOnDemand(dueTimeFrom, distance);
 						break;
 				}
 				return dtReturn;
 			} catch (OrderTypeException e) {
-				throw new OrderTypeException("Unable to compute the DueTimeTo for the selected order type: " + e.Message + "  " + Environment.NewLine + rqr, e);
+				throw new OrderTypeException("Unable to compute the DueTimeTo for the selected order type: " + e.Message + "  " + Environment.NewLine + requestDetails, e);
 			}
 		}
 
@@ -346,7 +346,7 @@ namespace com.lordevan.Rows
 			}
 			// We scan through up to an additional week worth of time window to
 			// account for the potential weekday / weekend exemption.
-			for (int iWeekend = 0, i = 0; (i < (7 + iWeekend)); i++) {
+			for (int iWeekend = 0, i = 0; i < 7 + iWeekend; i++) {
 				DateTime dtTest = dueTimeFrom.AddDays(iStartDays + i);
 
 				if (this._DeliverDay >= 3) {
@@ -379,15 +379,15 @@ namespace com.lordevan.Rows
 			}
 			switch (this._DeliverDay) {
 				// today
-				case (0):
+				case 0:
 					return this._GetDueTimeToForOnDemandSingleDay(dueTimeFrom, distance);
 
 				// today and tomorrow is acceptable
-				case (1):
+				case 1:
 					return this._GetDueTimeToForOnDemandRollover(dueTimeFrom, distance);
 
 				// next day
-				case (2):
+				case 2:
 					// try next 7 days, return first day that is OK
 					for (int i = 1; i < 8; i++) {
 						try {
@@ -400,7 +400,7 @@ namespace com.lordevan.Rows
 					throw new OrderTypeException("Order cannot be completed using the selected OrderType within the next week");
 
 				// weekdays
-				case (3):
+				case 3:
 					for (int i = 1; i < 8; i++) {
 						// skip weekends
 						DateTime dtTest = dueTimeFrom.AddDays(i);
@@ -418,7 +418,7 @@ namespace com.lordevan.Rows
 					throw new OrderTypeException("Order cannot be completed using the selected OrderType within the next week");
 
 				// next weekday
-				case (4):
+				case 4:
 					for (int i = 1; i < 8; i++) {
 						try {
 							return _GetDueTimeToForOnDemandRollover(dueTimeFrom.AddDays(i), distance, 2, true);
@@ -430,7 +430,7 @@ namespace com.lordevan.Rows
 					throw new OrderTypeException("Order cannot be completed using the selected OrderType within the next week");
 
 				// following weekday
-				case (5):
+				case 5:
 					for (int i = 1; i < 8; i++) {
 						try {
 							return _GetDueTimeToForOnDemandRollover(dueTimeFrom.AddDays(i), distance, 3, true);

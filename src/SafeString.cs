@@ -34,7 +34,7 @@ namespace com.lordevan.Rows
         protected bool Encode(String input, int maxLength, String substitutions)
         {
             bool hasInvalidSubstitutions = false;
-            bool hasNoSubstitutions = false;
+            bool wasTruncated = false;
             String interimString = (String.IsNullOrEmpty(input) ? "" : input);
             Regex quote = new Regex("'");
 
@@ -44,7 +44,7 @@ namespace com.lordevan.Rows
             if (interimString.Length > maxLength && maxLength > 0)
             {
                 interimString = interimString.Substring(0, maxLength);
-                hasNoSubstitutions = true;
+                wasTruncated = true;
             }
 
             //
@@ -58,7 +58,7 @@ namespace com.lordevan.Rows
                     if (interimString.Length > maxLength - matches)
                     {
                         interimString = interimString.Substring(0, maxLength - matches);
-                        hasNoSubstitutions = true;
+                        wasTruncated = true;
                     }
                 }
                 else if (maxLength > 0)
@@ -86,11 +86,11 @@ namespace com.lordevan.Rows
             // throw exception if the string contains values that are not approved
             //
             _safeString = interimString;
-            if (hasInvalidSubstitutions | hasNoSubstitutions)
+            if (hasInvalidSubstitutions | wasTruncated)
             {
                 throw new UnvalidatedInputException();
             }
-            return (!hasInvalidSubstitutions && !hasNoSubstitutions);
+            return (!hasInvalidSubstitutions && !wasTruncated);
         }
 
         //
@@ -149,14 +149,14 @@ namespace com.lordevan.Rows
                         break;
                     case 2:
                         String safeString = "";
-                        bool hasNoSubstitutions = false;
+                        bool isInvalid = false;
                         try
                         {
                             EncodeNumeric(pieces[0], maxLength); 
                         }
                         catch (UnvalidatedInputException)
                         {
-                            hasNoSubstitutions = true;
+                            isInvalid = true;
                         }
 
                         safeString = _safeString;
@@ -167,12 +167,12 @@ namespace com.lordevan.Rows
                         }
                         catch (UnvalidatedInputException)
                         {
-                            hasNoSubstitutions = true;
+                            isInvalid = true;
                         }
 
                         if (decimalPlaces <= 0)
                         {
-                            hasNoSubstitutions = hasNoSubstitutions || pieces[1].Length > 0;
+                            isInvalid = isInvalid || pieces[1].Length > 0;
                         }
                         else if (!String.IsNullOrEmpty(safeString))
                         {
@@ -192,7 +192,7 @@ namespace com.lordevan.Rows
 
                         _safeString = safeString;
 
-                        if (hasNoSubstitutions)
+                        if (isInvalid)
                         {
                             throw new UnvalidatedInputException("Too many decimal points");
                         }

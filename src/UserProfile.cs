@@ -351,7 +351,7 @@ namespace com.lordevan.Rows
             Recordset rstCustomerList = null;
             DataTable dt = new DataTable();
             DataAccess ds = new DataAccess();
-            Customer temp = new Customer();
+            Customer customer = new Customer();
 
             if (_Customers.Count > 1)
             {
@@ -381,9 +381,9 @@ namespace com.lordevan.Rows
                 {
                     try
                     {
-                        temp = new Customer(dr["CustID"].ToString());
-                        temp.FillCustomerRequiredFields(dr);
-                        Customers.Add(temp);
+                        customer = new Customer(dr["CustID"].ToString());
+                        customer.FillCustomerRequiredFields(dr);
+                        Customers.Add(customer);
                     }
                     catch (Exception ex)
                     {
@@ -571,9 +571,7 @@ namespace com.lordevan.Rows
 
             if (rstUserInformation.Columns.Contains("UserRateAdjustment"))
             {
-                double rateAdjustment = Convert.ToDouble(dr["UserRateAdjustment"].ToString());
-
-                _RateAdjustment = rateAdjustment;
+                _RateAdjustment = Convert.ToDouble(dr["UserRateAdjustment"].ToString());
             }
             else
             {
