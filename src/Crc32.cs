@@ -45,9 +45,8 @@ public class Crc32
 
         foreach (byte buf in buffer)
         {
-            uint index = (uint)(((crcRegister) & 0xff) ^ buf);
-            uint myTab = (uint)(_table[index]);
-            crcRegister = (uint)((crcRegister >> 8) ^ myTab);
+            uint index = (crcRegister & 0xff) ^ buf;
+            crcRegister = (crcRegister >> 8) ^ _table[index];
         }
 
         return ~crcRegister;
@@ -60,9 +59,7 @@ public class Crc32
     /// <returns>A 'uint' integer that represents the checksum value</returns>
     public uint CalculateCrc(object input)
     {
-        byte[] buffer = ObjectToBuffer(input);
-
-        return (CalculateCrc(buffer));
+        return CalculateCrc(ObjectToBuffer(input));
     }
 
     /// <summary>
@@ -107,7 +104,7 @@ public class Crc32
                 {
                     if ((temp & 1) == 1)
                     {
-                        temp = (uint)((temp >> 1) ^ polynomial);
+                        temp = (temp >> 1) ^ polynomial;
                     }
                     else
                     {
@@ -143,7 +140,7 @@ public class Crc32
             Array.Reverse(buffer);
         }
 
-        return (buffer);
+        return buffer;
     }
 }
 }

@@ -69,8 +69,7 @@ public static class Crypto
 
     public static string ScryptHash(string input)
     {
-        string result = scryptEncoder.Encode(input);
-        return result;
+        return scryptEncoder.Encode(input);
     }
 
     public static bool CompareToScryptHash(string input, string hashedInput)

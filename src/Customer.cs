@@ -20,7 +20,6 @@ namespace com.lordevan.Rows {
                 return _CustomerId.ToString();
             }
             set {
-                string oldCustomerId = _CustomerId.ToString();
                 _CustomerId.EncodeCustomerId(value);
             }
         }
@@ -114,8 +113,6 @@ namespace com.lordevan.Rows {
         }
 
         public void FillCustomerRequiredFields(System.Data.DataRow customer) {
-            string[] customerFields = { "ApplyRateAdjustToItems", "ItemRateChart", "LocalName", "RateAdjustment", "RateChart", "SurchargeRateChartList", "DefaultEmailAddress" };
-
             _DefaultEmailAddress = customer["DefaultEmailAddress"].ToString() ?? "";
 
             _AdjustItems = Convert.ToBoolean(customer["ApplyRateAdjustToItems"].ToString());

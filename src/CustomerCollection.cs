@@ -4,11 +4,11 @@ namespace com.lordevan.Rows
 {
 	public class CustomerCollection : GenericCollection<Customer>
 	{
-		public bool Contains( string item )
+		public bool Contains( string customerId )
 		{
-            foreach (Customer i in List)
+            foreach (Customer customer in List)
             {
-                if (i.CustomerId == item)
+                if (customer.CustomerId == customerId)
                 {
                     return true;
                 }

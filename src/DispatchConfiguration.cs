@@ -69,7 +69,7 @@ namespace com.lordevan.Rows
         {
             get
             {
-                // Created on first access; the shown code never fills it from the profile.
+                // Created on first access; it is never filled from the profile.
                 if (_Holidays == null)
                 {
                     _Holidays = new HolidayCollection();
@@ -91,7 +91,7 @@ namespace com.lordevan.Rows
                 return;
             }
 
-            Recordset myRecords = new RecordsetClass();
+            Recordset myRecords;
             DataAccess da = new DataAccess();
             Utilities util = new Utilities();
 

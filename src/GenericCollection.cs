@@ -15,14 +15,14 @@ namespace com.lordevan.Rows {
 		public int Add(IEnumerable items) {
 			// Returns the count before adding, which is the index of the first added item. If
 			// items is empty, nothing is added and the current count comes back.
-			int total = this.List.Count;
+			int firstIndex = this.List.Count;
 			// Each element is cast to T. A non-T element throws, and the items already added
 			// before it stay in the list.
 			foreach( T item in items ) {
 				this.List.Add(item);
 			}
 
-			return total;
+			return firstIndex;
 		}
 
 		/// <summary>
@@ -86,7 +86,7 @@ namespace com.lordevan.Rows {
 		public T this[int index] {
 			get {
 				// The cast cannot fail for items added through this class's typed methods.
-				return ((T)this.List[index]);
+				return (T)this.List[index];
 			}
 			set {
 				this.List[index] = value;

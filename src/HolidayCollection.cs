@@ -26,7 +26,7 @@ namespace com.lordevan.Rows {
 						h.Date = DateTime.Parse(rs.Fields["HolidayDate"].Value.ToString());
 						// Any integer is cast into OpenForBusiness, including values it has no
 						// member for.
-						h.Open = (OpenForBusiness)(Convert.ToInt32(rs.Fields["OpenForBusiness"].Value.ToString()));
+						h.Open = (OpenForBusiness)Convert.ToInt32(rs.Fields["OpenForBusiness"].Value.ToString());
 						List.Add(h);
 						rs.MoveNext();
 					}

@@ -203,7 +203,7 @@ namespace com.lordevan.Rows
 			try {
 				sParams = "@OrderID='" + this.OrderId.ToString() + "', " +
 						"@AssignedFleet=" + this.AssignedFleet.ToString() + ", " +
-						"@Barcode='" + s.SqlSafe(this.Barcode.ToString()) + "', " +
+						"@Barcode='" + s.SqlSafe(this.Barcode) + "', " +
 						((this.Confirmed > DateTime.MinValue) ? "@Confirmed='" + this.Confirmed.ToString("MM/dd/yyyy HH:mm") + "', " :
 							"@Confirmed=NULL, ") +
 						((this.Rejected > DateTime.MinValue) ? "@RejectedByDriver='" + this.Rejected.ToString("MM/dd/yyyy HH:mm") + "', " :
@@ -223,8 +223,8 @@ namespace com.lordevan.Rows
 						((this.VerifiedForBilling > DateTime.MinValue) ?
 							"@VerifiedForBilling='" + this.VerifiedForBilling.ToString("MM/dd/yyyy HH:mm") + "', " :
 							"@VerifiedForBilling=NULL, ") +
-						"@Pod='" + s.SqlSafe(this.ProofOfDeliveryName.ToString()) + "', " +
-						"@PodComments='" + s.SqlSafe(this.ProofOfDeliveryComments.ToString()) + "', " +
+						"@Pod='" + s.SqlSafe(this.ProofOfDeliveryName) + "', " +
+						"@PodComments='" + s.SqlSafe(this.ProofOfDeliveryComments) + "', " +
 						"@UpdatedBy='ROWS', @UpdatedWhen='" + System.DateTime.Now.ToString("MM/dd/yyyy HH:mm") + "', " +
 						((this.ReceivedAtDock > DateTime.MinValue) ? "@ReceivedAtDock='" + this.ReceivedAtDock.ToString("MM/dd/yyyy HH:mm") + "'" :
 							"@ReceivedAtDock=NULL");

@@ -32,9 +32,9 @@ namespace com.lordevan.Rows
         public ServerSettings()
         {
             DataAccess ds = new DataAccess();
-            System.Data.DataTable rstRecordset = ds.FetchGenericDataTableSP("spGetTimezoneOffsetByPostalCode", "@PostalCode=NULL, @PostDate='" + DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "'");
+            System.Data.DataTable timezoneOffset = ds.FetchGenericDataTableSP("spGetTimezoneOffsetByPostalCode", "@PostalCode=NULL, @PostDate='" + DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "'");
 
-            serverOffset = Convert.ToInt16(rstRecordset.Rows[0]["ServerGMTOffset"]); 
+            serverOffset = Convert.ToInt16(timezoneOffset.Rows[0]["ServerGMTOffset"]); 
         }
 
 

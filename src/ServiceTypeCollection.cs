@@ -7,10 +7,9 @@ namespace com.lordevan.Rows
     {
         public bool Contains(string searchItem)
         {
-            foreach (var item in 
-                List)
+            foreach (ServiceType2 item in List)
             {
-                if ((((ServiceType2)item).Id).ToString() == searchItem)
+                if (item.Id.ToString() == searchItem)
                 {
                     return true;
                 }

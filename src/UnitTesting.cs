@@ -132,7 +132,7 @@ namespace com.lordevan.Rows
             // possible middleMan strings in an email address
             String[] middleMen = { "_", "-", "&", ".", "+" };
 
-            for (long counter = 0; (counter < (maxLength - 16)); counter++)
+            for (long counter = 0; counter < maxLength - 16; counter++)
             {
                 // There is a high likelihood that the email username will contain alphabetic letters
                 if (_random.NextDouble() < .8)
@@ -144,7 +144,7 @@ namespace com.lordevan.Rows
                     // There is a lower chance that a random numbe cwill be placed in the username
                     if (_random.NextDouble() < .9)
                     {
-                        name = name + ((int)GenerateRandomNumber(10));
+                        name = name + (int)GenerateRandomNumber(10);
                     }
                     else // A very small chance that a strange character will be added
                     {

@@ -87,7 +87,7 @@ namespace com.lordevan.Rows
 
         using (ICryptoTransform decryptor = aes.CreateDecryptor())
         {
-          return Encoding.UTF8.GetString(decryptor.TransformFinalBlock(data, 16, data.Length - 16));
+          return Encoding.UTF8.GetString(decryptor.TransformFinalBlock(data, iv.Length, data.Length - iv.Length));
         }
       }
     }
